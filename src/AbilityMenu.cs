@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using AphelionData;
+using Action = AphelionData.Action;
 
 namespace Aphelion
 {

@@ -126,7 +126,6 @@ namespace Aphelion
         /// </summary>
         public override void HandleInput()
         {
-            MenuEntry selected = selectedEntry;
             if (InputManager.IsActionTriggered(Action.MenuUp10))
             {
                 amount += 10;

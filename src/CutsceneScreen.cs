@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using AphelionData;
+using Action = AphelionData.Action;
 
 namespace Aphelion
 {

@@ -160,10 +160,10 @@ namespace Aphelion
                         movementEntry.Player.LoadMapContent(Session.SessionContent);
                     }
 
-                    // Any combat preload thread running for the session is aborted before the
+                    // Any combat preload thread running for the session is waited for before the
                     // party changes, because the preloaded combat content would otherwise reflect
                     // the old party. ThreadStateException is ignored because the thread may
-                    // already be in a state where Abort does not apply.
+                    // never have been started, where Join does not apply.
                     lock (Session.PreloaderLock)
                     {
                         Thread preloadThread = null;
@@ -175,7 +175,7 @@ namespace Aphelion
                         {
                             try
                             {
-                                preloadThread.Abort();
+                                preloadThread.Join();
                             }
                             catch (ThreadStateException)
                             {
@@ -212,7 +212,7 @@ namespace Aphelion
                                 {
                                     try
                                     {
-                                        preloadThread.Abort();
+                                        preloadThread.Join();
                                     }
                                     catch (ThreadStateException)
                                     {
@@ -248,7 +248,7 @@ namespace Aphelion
                             {
                                 try
                                 {
-                                    preloadThread.Abort();
+                                    preloadThread.Join();
                                 }
                                 catch (ThreadStateException)
                                 {

@@ -55,14 +55,14 @@ namespace Aphelion
             // OnCancel, so leaving the menu always ends with both loaders running again.
             if (Session.IsActive)
             {
-                // The lock is held while both threads are looked up and aborted, so no other code
-                // can swap in a new thread between the lookup and the abort.
+                // The lock is held while both threads are looked up and joined, so no other code
+                // can swap in a new thread between the lookup and the join.
                 lock (Session.PreloaderLock)
                 {
                     // Stop Preloader
                     {
                         // A missing key and a null entry are both skipped. Only a thread stored
-                        // under the key is aborted.
+                        // under the key is waited for.
                         Thread t = null;
                         if (Session.Preloader.ContainsKey(Session.CraftingMenuContent))
                         {
@@ -72,9 +72,9 @@ namespace Aphelion
                         {
                             try
                             {
-                                // Aborting a thread that has not been started throws
+                                // Joining a thread that has not been started throws
                                 // ThreadStateException, and that case is ignored on purpose.
-                                t.Abort();
+                                t.Join();
                             }
                             catch (ThreadStateException)
                             {
@@ -91,7 +91,7 @@ namespace Aphelion
                         {
                             try
                             {
-                                t.Abort();
+                                t.Join();
                             }
                             catch (ThreadStateException)
                             {
@@ -313,9 +313,8 @@ namespace Aphelion
         }
 
         /// <summary>
-        /// Leaving the menu aborts any old crafting and combat loaders, creates new threads for
-        /// both, and then starts both. Content that was only partly loaded is loaded again from the
-        /// start.
+        /// Leaving the menu waits for any old crafting and combat loaders, creates new threads for
+        /// both, and then starts both.
         /// </summary>
         protected override void OnCancel()
         {
@@ -333,7 +332,7 @@ namespace Aphelion
                     {
                         try
                         {
-                            t.Abort();
+                            t.Join();
                         }
                         catch (ThreadStateException)
                         {
@@ -341,7 +340,7 @@ namespace Aphelion
                     }
                     // A new thread is created whether or not an old one existed, so the Start
                     // calls below always find a thread under both keys.
-                    t = new Thread(Session.LoadCraftingScreenDelegate);
+                    t = new Thread(Session.LoadCraftingScreenDelegate.Invoke);
                     Session.Preloader[Session.CraftingMenuContent] = t;
                 }
                 // Stop Preloader
@@ -355,13 +354,13 @@ namespace Aphelion
                     {
                         try
                         {
-                            t.Abort();
+                            t.Join();
                         }
                         catch (ThreadStateException)
                         {
                         }
                     }
-                    t = new Thread(Session.loadCombatDelegate);
+                    t = new Thread(Session.loadCombatDelegate.Invoke);
                     Session.Preloader[Session.CombatContent] = t;
                 }
                 // Both threads are started only after both have been stored, and the lock is still
@@ -425,8 +424,8 @@ namespace Aphelion
 
         private void CraftingMenuEntrySelected(object sender, EventArgs e)
         {
-            // The crafting preloader is aborted and its key removed, so the crafting menu loads
-            // its own content on this thread. The removal is skipped when Abort throws.
+            // The crafting preloader is waited for and its key removed, so the crafting menu loads
+            // its own content on this thread. The removal is skipped when Join throws.
             Thread t = null;
             lock (Session.PreloaderLock)
             {
@@ -439,8 +438,8 @@ namespace Aphelion
             {
                 try
                 {
-                    t.Abort();
-                    // Abort is called outside the lock, and the lock is taken again only to remove
+                    t.Join();
+                    // Join is called outside the lock, and the lock is taken again only to remove
                     // the entry.
                     lock (Session.PreloaderLock)
                     {

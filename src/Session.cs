@@ -213,7 +213,7 @@ namespace Aphelion
             Thread loadCombatThread = new Thread(loadCombatDelegate.Invoke);
             Thread loadCraftingMenuThread = new Thread(loadCraftingScreenDelegate.Invoke);
             LoadingScreen.VoidDelegate loading = () => {
-                // The crafting and combat preloaders are aborted before combatContent is unloaded
+                // The crafting and combat preloaders are waited for before combatContent is unloaded
                 // below, so no loader thread is still filling a manager while it is emptied.
                 // ThreadStateException is swallowed for threads that were never started or have
                 // already stopped.
@@ -222,7 +222,7 @@ namespace Aphelion
                         Thread t = Preloader[CraftingMenuContent];
                         if (t != null) {
                             try {
-                                t.Abort();
+                                t.Join();
                             } catch (ThreadStateException) { }
                         }
                     }
@@ -232,7 +232,7 @@ namespace Aphelion
                         Thread t = Preloader[CombatContent];
                         if (t != null) {
                             try {
-                                t.Abort();
+                                t.Join();
                             } catch (ThreadStateException) { }
                         }
                     }
@@ -312,7 +312,7 @@ namespace Aphelion
                                 Thread t = Preloader[contents[i]];
                                 if (t != null) {
                                     try {
-                                        t.Abort();
+                                        t.Join();
                                         Preloader.Remove(contents[i]);
                                     } catch (ThreadStateException) { }
                                 }
@@ -391,7 +391,7 @@ namespace Aphelion
                 }
                 lock (PreloaderLock) {
                     // Each preloader is keyed by the manager it fills, which lets the OOM handlers
-                    // and EndSession find and abort the thread loading into a given manager.
+                    // and EndSession find and wait for the thread loading into a given manager.
                     singleton.preloader[CombatContent] = loadCombatThread;
                     loadCombatThread.Start();
                 }
@@ -1305,7 +1305,7 @@ namespace Aphelion
         /// </summary>
         public static void EndSession()
         {
-            // Preloaders are aborted before the managers are unloaded. The gameplay screen is kept
+            // Preloaders are waited for before the managers are unloaded. The gameplay screen is kept
             // in a local and exited last, after the singleton and map are cleared.
             if (singleton != null) {
                 GameplayScreen gameplayScreen = singleton.gameplayScreen;
@@ -1320,7 +1320,7 @@ namespace Aphelion
                 foreach (Thread t in preloaderThreads) {
                     try {
                         if (t != null) {
-                            t.Abort();
+                            t.Join();
                         }
                     } catch (ThreadStateException) { }
                 }

@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using AphelionData;
+using Action = AphelionData.Action;
 
 namespace Aphelion
 {
