@@ -295,7 +295,7 @@ namespace Aphelion
                     if (e.Content == null || !(e.Content is Item))
                         return false;
                     Item item = e.Content as Item;
-                    return (item.Usage & Gear.GearUsage.NonCombat) == Gear.GearUsage.NonCombat;
+                    return (item.Usage & Item.ItemUsage.NonCombat) == Item.ItemUsage.NonCombat;
                 }
             ));
 
@@ -313,7 +313,7 @@ namespace Aphelion
                     if (e.Content == null || !(e.Content is Item))
                         return false;
                     Item item = e.Content as Item;
-                    return !((item.Usage & Gear.GearUsage.NonCombat) == Gear.GearUsage.NonCombat);
+                    return !((item.Usage & Item.ItemUsage.NonCombat) == Item.ItemUsage.NonCombat);
                 }
             );
 
@@ -477,7 +477,7 @@ namespace Aphelion
                     // Only consumables with a count and gold value above zero that are usable
                     // outside combat get a Selected handler. Everything else can be highlighted
                     // but not used here.
-                    if (gearEntry.Count > 0 && item.GoldValue > 0 && ((item.Usage & Gear.GearUsage.NonCombat) == Gear.GearUsage.NonCombat))
+                    if (gearEntry.Count > 0 && item.GoldValue > 0 && ((item.Usage & Item.ItemUsage.NonCombat) == Item.ItemUsage.NonCombat))
                     {
                         entry.Highlighted += new EventHandler<EventArgs>(NonCombatItemHighlighted);
                         entry.Selected += new EventHandler<EventArgs>(NonCombatItemSelected);

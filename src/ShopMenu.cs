@@ -450,7 +450,7 @@ namespace Aphelion
             {
                 if (e.Content == null || !(e.Content is Item)) return false;
                 Item item = e.Content as Item;
-                return ((item.Usage & Item.Usages.Ability) == Item.Usages.Ability);
+                return ((item.Usage & Item.ItemUsage.Ability) == Item.ItemUsage.Ability);
             });
             // In the default mode each category is sorted by name on its own, and categories are
             // appended in a fixed order: abilities, other items, weapons, head, body, feet, then
@@ -467,7 +467,7 @@ namespace Aphelion
             {
                 if (e.Content == null || !(e.Content is Item)) return false;
                 Item item = e.Content as Item;
-                return ((item.Usage & Item.Usages.Ability) != Item.Usages.Ability);
+                return ((item.Usage & Item.ItemUsage.Ability) != Item.ItemUsage.Ability);
             });
             if (sortMode == ItemMenu.ItemSortMode.Default)
                 tempGear.Sort((i1, i2) => i1.Content.Name.CompareTo(i2.Content.Name));
@@ -483,12 +483,12 @@ namespace Aphelion
             currentGear.AddRange(tempGear);
             tempGear.Clear();
 
-            // Filter for Gear of the type Armor with the Slot Head, sort it by name in the default sorting mode and add it to the list of all head armor the player can sell to the store.
+            // Filter for Gear of the type Armor with the Slot Shield, sort it by name in the default sorting mode and add it to the list of all shields the player can sell to the store.
             tempGear = Session.Party.InventoryFindAll(e =>
             {
                 if (e.Content == null || !(e.Content is Armor)) return false;
                 Armor armor = e.Content as Armor;
-                return (armor.Slot == Armor.ArmorSlot.Head);
+                return (armor.Slot == Armor.ArmorSlot.Shield);
             });
             if (sortMode == ItemMenu.ItemSortMode.Default)
                 tempGear.Sort((i1, i2) => i1.Content.Name.CompareTo(i2.Content.Name));
@@ -496,12 +496,12 @@ namespace Aphelion
             currentGear.AddRange(tempGear);
             tempGear.Clear();
 
-            // Filter for Gear of the type Armor with the Slot Body, sort it by name in the default sorting mode and add it to the list of all body armor the player can sell to the store.
+            // Filter for Gear of the type Armor with the Slot Armor, sort it by name in the default sorting mode and add it to the list of all body armor the player can sell to the store.
             tempGear = Session.Party.InventoryFindAll(e =>
             {
                 if (e.Content == null || !(e.Content is Armor)) return false;
                 Armor armor = e.Content as Armor;
-                return (armor.Slot == Armor.ArmorSlot.Body);
+                return (armor.Slot == Armor.ArmorSlot.Armor);
             });
             if (sortMode == ItemMenu.ItemSortMode.Default)
                 tempGear.Sort((i1, i2) => i1.Content.Name.CompareTo(i2.Content.Name));
@@ -509,12 +509,12 @@ namespace Aphelion
             currentGear.AddRange(tempGear);
             tempGear.Clear();
 
-            // Filter for Gear of the type Armor with the Slot Feet, sort it by name in the default sorting mode and add it to the list of all foot armor the player can sell to the store.
+            // Filter for Gear of the type Armor with the Slot Accessory, sort it by name in the default sorting mode and add it to the list of all accessories the player can sell to the store.
             tempGear = Session.Party.InventoryFindAll(e =>
             {
                 if (e.Content == null || !(e.Content is Armor)) return false;
                 Armor armor = e.Content as Armor;
-                return (armor.Slot == Armor.ArmorSlot.Feet);
+                return (armor.Slot == Armor.ArmorSlot.Accessory);
             });
             if (sortMode == ItemMenu.ItemSortMode.Default)
                 tempGear.Sort((i1, i2) => i1.Content.Name.CompareTo(i2.Content.Name));
@@ -740,16 +740,16 @@ namespace Aphelion
                             // other armor pieces keep contributing to the previewed stats.
                             switch ((eligibleEquipment as Armor).Slot)
                             {
-                                case Armor.ArmorSlot.Head:
-                                    player.UnequipArmor(Armor.ArmorSlot.Head);
+                                case Armor.ArmorSlot.Shield:
+                                    player.UnequipArmor(Armor.ArmorSlot.Shield);
                                     break;
 
-                                case Armor.ArmorSlot.Body:
-                                    player.UnequipArmor(Armor.ArmorSlot.Body);
+                                case Armor.ArmorSlot.Armor:
+                                    player.UnequipArmor(Armor.ArmorSlot.Armor);
                                     break;
 
-                                case Armor.ArmorSlot.Feet:
-                                    player.UnequipArmor(Armor.ArmorSlot.Feet);
+                                case Armor.ArmorSlot.Accessory:
+                                    player.UnequipArmor(Armor.ArmorSlot.Accessory);
                                     break;
                             }
                             player.Equip(eligibleEquipment);
@@ -768,9 +768,9 @@ namespace Aphelion
             clonedPlayer.UnequipWeapon();
             // Every slot is emptied before the original equipment is re-applied, so a preview from
             // an earlier highlight never survives into the next comparison.
-            clonedPlayer.UnequipArmor(Armor.ArmorSlot.Head);
-            clonedPlayer.UnequipArmor(Armor.ArmorSlot.Body);
-            clonedPlayer.UnequipArmor(Armor.ArmorSlot.Feet);
+            clonedPlayer.UnequipArmor(Armor.ArmorSlot.Shield);
+            clonedPlayer.UnequipArmor(Armor.ArmorSlot.Armor);
+            clonedPlayer.UnequipArmor(Armor.ArmorSlot.Accessory);
 
             // Find the corresponding original party member for the cloned player by granting both PlayerLists are always in the same order.
             int playerIndex = clonedPlayers.IndexOf(clonedPlayer);

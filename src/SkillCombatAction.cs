@@ -730,8 +730,8 @@ namespace Aphelion
                 skill.HitEffectList[hit_number].TargetEffectRange.GenerateFloatValue(new Random());
             switch (skill.UseAttribute)
             {
-                case SkillStatistics.Generic:
-                    // Generic melee skills scale by Strength, other Generic skills by Agility.
+                case SkillStatistics.Attack:
+                    // Attack melee skills scale by Strength, other Attack skills by Agility.
                     if (skill.IsMeleeAttack)
                     {
                         damageAmount = damageAmount * combatant.Statistics.Strength;
@@ -741,10 +741,10 @@ namespace Aphelion
                         damageAmount = damageAmount * combatant.Statistics.Agility;
                     }
                     break;
-                case SkillStatistics.Buffer:
+                case SkillStatistics.Shield:
                     damageAmount = damageAmount * combatant.Statistics.Shield;
                     break;
-                case SkillStatistics.Health:
+                case SkillStatistics.HealthPoints:
                     damageAmount = damageAmount * combatant.Statistics.HealthPoints;
                     break;
                 case SkillStatistics.Energy:
@@ -799,7 +799,7 @@ namespace Aphelion
 
             switch (skill.UseAttribute)
             {
-                case SkillStatistics.Generic:
+                case SkillStatistics.Attack:
                     if (skill.IsMeleeAttack)
                     {
                         buffAmount = buffAmount * combatant.Statistics.Strength;
@@ -809,10 +809,10 @@ namespace Aphelion
                         buffAmount = buffAmount * combatant.Statistics.Agility;
                     }
                     break;
-                case SkillStatistics.Buffer:
+                case SkillStatistics.Shield:
                     buffAmount = buffAmount * combatant.Statistics.Shield;
                     break;
-                case SkillStatistics.Health:
+                case SkillStatistics.HealthPoints:
                     buffAmount = buffAmount * combatant.Statistics.HealthPoints;
                     break;
                 case SkillStatistics.Energy:
