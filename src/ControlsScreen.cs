@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 
 using AphelionData;
-using AphelionData.Spaceships;
 
 namespace Aphelion
 {

@@ -1,0 +1,56 @@
+#region Using Statements
+using System;
+using System.IO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+#endregion
+
+namespace Aphelion
+{
+    /// <summary>
+    /// The game: a 1280x720 window (the screens' fixed positions are laid out for it) run by the
+    /// ScreenManager, starting at the title screen.
+    /// </summary>
+    public class AphelionGame : Game
+    {
+        readonly GraphicsDeviceManager graphics;
+
+        public ScreenManager ScreenManager { get; private set; }
+
+        public AphelionGame()
+        {
+            graphics = new GraphicsDeviceManager(this);
+            graphics.PreferredBackBufferWidth = 1280;
+            graphics.PreferredBackBufferHeight = 720;
+            Content.RootDirectory = Path.Combine(AppContext.BaseDirectory, "Content");
+            IsMouseVisible = true;
+            Window.Title = "Aphelion";
+
+            ScreenManager = new ScreenManager(this);
+            Components.Add(ScreenManager);
+        }
+
+        /// <summary>
+        /// Loads the fonts and opens the title screen.
+        /// </summary>
+        protected override void LoadContent()
+        {
+            Fonts.LoadContent(Content);
+            // TODO(lead): CutsceneEngine.ScreenManager = ScreenManager;
+            // TODO(lead): ScreenManager.AddScreen(new MainMenuScreen());
+            base.LoadContent();
+        }
+
+        protected override void Update(GameTime gameTime)
+        {
+            InputManager.Update();
+            base.Update(gameTime);
+        }
+
+        protected override void Draw(GameTime gameTime)
+        {
+            GraphicsDevice.Clear(Color.Black);
+            base.Draw(gameTime);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+#region Using Statements
+using Microsoft.Xna.Framework;
+#endregion
+
+namespace Aphelion
+{
+    /// <summary>
+    /// Where the mouse is on the screen, this frame and the frame before.
+    /// </summary>
+    public class MouseCursor
+    {
+        public Vector2 MousePosition { get; private set; }
+
+        public Vector2 PreviousMousePosition { get; private set; }
+
+        /// <summary>
+        /// Called by InputManager.Update once per frame.
+        /// </summary>
+        public void Update(Vector2 mousePosition)
+        {
+            PreviousMousePosition = MousePosition;
+            MousePosition = mousePosition;
+        }
+    }
+}

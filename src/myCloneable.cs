@@ -1,0 +1,10 @@
+namespace Aphelion
+{
+    /// <summary>
+    /// An object that can copy itself.
+    /// </summary>
+    public interface myCloneable
+    {
+        object Clone();
+    }
+}
