@@ -1,6 +1,4 @@
 #region Using Statements
-using System;
-using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 #endregion
@@ -22,7 +20,9 @@ namespace Aphelion
             graphics = new GraphicsDeviceManager(this);
             graphics.PreferredBackBufferWidth = 1280;
             graphics.PreferredBackBufferHeight = 720;
-            Content.RootDirectory = Path.Combine(AppContext.BaseDirectory, "Content");
+            // Relative, so MonoGame finds it next to the executable and turns the assets' '\' into
+            // '/' (with an absolute root it opens "Content/Fonts\X.xnb" as written).
+            Content.RootDirectory = "Content";
             IsMouseVisible = true;
             Window.Title = "Aphelion";
 

@@ -22,7 +22,7 @@ namespace Aphelion
         /// <summary>
         /// The folder of the WAV files.
         /// </summary>
-        public static string AudioDirectory = Path.Combine(AppContext.BaseDirectory, "Content", "Audio");
+        static readonly string audioDirectory = Path.Combine(AppContext.BaseDirectory, "Content", "Audio");
 
         /// <summary>
         /// Loads (once) the sound of a cue name, or gives null when it has no file.
@@ -38,7 +38,7 @@ namespace Aphelion
                 SoundEffect soundEffect;
                 if (!soundEffects.TryGetValue(cueName, out soundEffect))
                 {
-                    string path = Path.Combine(AudioDirectory, cueName + ".wav");
+                    string path = Path.Combine(audioDirectory, cueName + ".wav");
                     soundEffect = File.Exists(path) ? SoundEffect.FromFile(path) : null;
                     soundEffects[cueName] = soundEffect;
                 }
