@@ -1,6 +1,7 @@
 #region Using Statements
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -170,9 +171,18 @@ namespace Aphelion
             }
         }
 
+        /// <summary>
+        /// Draws the visible screens bottom to top, then the loading screen. The frame is skipped
+        /// while another thread holds GraphicsDeviceLock: waiting could deadlock, as MonoGame runs
+        /// that thread's device calls on this one.
+        /// </summary>
         public override void Draw(GameTime gameTime)
         {
-            lock (graphicsDeviceLock)
+            if (!Monitor.TryEnter(graphicsDeviceLock))
+            {
+                return;
+            }
+            try
             {
                 foreach (GameScreen screen in GetScreens())
                 {
@@ -186,6 +196,10 @@ namespace Aphelion
                 {
                     loadingScreen.Draw(gameTime);
                 }
+            }
+            finally
+            {
+                Monitor.Exit(graphicsDeviceLock);
             }
         }
         #endregion
