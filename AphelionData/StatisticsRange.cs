@@ -1,0 +1,47 @@
+using System;
+
+namespace AphelionData
+{
+    /// <summary>
+    /// A range of statistics; each field is rolled between the matching fields of Minimum and Maximum.
+    /// </summary>
+    public class StatisticsRange
+    {
+        public StatisticsValue Minimum { get; set; }
+
+        public StatisticsValue Maximum { get; set; }
+
+        /// <summary>
+        /// Rolls whole numbers, each field from its minimum to its maximum inclusive.
+        /// </summary>
+        public StatisticsValue GenerateValue(Random random)
+        {
+            return roll((min, max) => random.Next((int)min, (int)max + 1));
+        }
+
+        /// <summary>
+        /// Rolls each field uniformly between its minimum and maximum.
+        /// </summary>
+        public StatisticsValue GenerateFloatValue(Random random)
+        {
+            return roll((min, max) => min + (float)random.NextDouble() * (max - min));
+        }
+
+        private StatisticsValue roll(Func<float, float, float> f)
+        {
+            StatisticsValue a = Minimum, b = Maximum, r;
+            r.HealthPoints = f(a.HealthPoints, b.HealthPoints);
+            r.Energy = f(a.Energy, b.Energy);
+            r.Shield = f(a.Shield, b.Shield);
+            r.Strength = f(a.Strength, b.Strength);
+            r.Agility = f(a.Agility, b.Agility);
+            r.Intelligence = f(a.Intelligence, b.Intelligence);
+            r.Crit = f(a.Crit, b.Crit);
+            r.Armor = f(a.Armor, b.Armor);
+            r.Deflectors = f(a.Deflectors, b.Deflectors);
+            r.Evasion = f(a.Evasion, b.Evasion);
+            r.Initiative = f(a.Initiative, b.Initiative);
+            return r;
+        }
+    }
+}
