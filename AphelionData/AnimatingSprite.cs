@@ -41,6 +41,7 @@ namespace AphelionData
         /// The offset Draw subtracts; cutscene images add it back so they are placed by their
         /// top-left corner.
         /// </summary>
+        [ContentSerializerIgnore]
         public Vector2 NewSourceOffset
         {
             get { return SourceOffset; }
@@ -49,11 +50,13 @@ namespace AphelionData
         /// <summary>
         /// The frame shown, counted from 1.
         /// </summary>
+        [ContentSerializerIgnore]
         public int CurrentFrame
         {
             get { return currentFrame; }
         }
 
+        [ContentSerializerIgnore]
         public Animation CurrentAnimation
         {
             get { return currentAnimation; }
@@ -62,6 +65,7 @@ namespace AphelionData
         /// <summary>
         /// True when no animation plays, or a non-looping one has shown its last frame.
         /// </summary>
+        [ContentSerializerIgnore]
         public bool IsPlaybackComplete
         {
             get { return currentAnimation == null || playbackComplete; }

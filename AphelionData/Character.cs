@@ -80,6 +80,7 @@ namespace AphelionData
         /// <summary>
         /// The animation named CurrentAnimationName in the current map or walking sprite, or null.
         /// </summary>
+        [ContentSerializerIgnore]
         public Animation CurrentAnimation
         {
             get

@@ -27,11 +27,13 @@ namespace AphelionData
         /// <summary>
         /// Skill points spent: the number of active entries.
         /// </summary>
+        [ContentSerializerIgnore]
         public int NumActivatedEntries
         {
             get { int count = 0; foreach (SkillTierEntry entry in activeEntries) count++; return count; }
         }
 
+        [ContentSerializerIgnore]
         public List<SpecialSkill> SpecialSkills
         {
             get
@@ -47,6 +49,7 @@ namespace AphelionData
         /// <summary>
         /// Flat bonus to the owner's statistics.
         /// </summary>
+        [ContentSerializerIgnore]
         public StatisticsValue StatisticsImprove
         {
             get { StatisticsValue total = StatisticsValue.Zero; foreach (SkillTierEntry entry in activeEntries) total += entry.StatisticsImprove; return total; }
@@ -55,6 +58,7 @@ namespace AphelionData
         /// <summary>
         /// Percentage bonus this tree gives every party member.
         /// </summary>
+        [ContentSerializerIgnore]
         public StatisticsValue StatisticsImprovePercentParty
         {
             get { StatisticsValue total = StatisticsValue.Zero; foreach (SkillTierEntry entry in activeEntries) total += entry.StatisticsImprovePercentParty; return total; }
@@ -63,11 +67,13 @@ namespace AphelionData
         /// <summary>
         /// Energy every party member's skills cost less.
         /// </summary>
+        [ContentSerializerIgnore]
         public float GroupENCostDecrease
         {
             get { float total = 0f; foreach (SkillTierEntry entry in activeEntries) total += entry.GroupENCostDecrease; return total; }
         }
 
+        [ContentSerializerIgnore]
         public float BreakFactorIncreaseCharacter
         {
             get { float total = 0f; foreach (SkillTierEntry entry in activeEntries) total += entry.BreakFactorIncreaseCharacter; return total; }

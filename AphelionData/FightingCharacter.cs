@@ -24,6 +24,7 @@ namespace AphelionData
         /// <summary>
         /// The full statistics before damage and spending.
         /// </summary>
+        [ContentSerializerIgnore]
         public virtual StatisticsValue CharacterStatistics
         {
             get { return BaseStatistics + StatisticsPerLevel * (CharacterLevel - 1); }

@@ -44,6 +44,7 @@ namespace AphelionData
         [ContentSerializer(Optional = true)]
         public int ExperiencePerLevel { get; set; } = 100;
 
+        [ContentSerializerIgnore]
         public int ExperienceForNextLevel
         {
             get { return ExperiencePerLevel * CharacterLevel; }
@@ -76,6 +77,7 @@ namespace AphelionData
         [ContentSerializerIgnore]
         public List<Equipment> EquippedEquipment { get; set; } = new List<Equipment>();
 
+        [ContentSerializerIgnore]
         public override StatisticsValue CharacterStatistics
         {
             get
@@ -91,6 +93,7 @@ namespace AphelionData
             }
         }
 
+        [ContentSerializerIgnore]
         public StatisticsValue CurrentStatistics
         {
             get { return CharacterStatistics + StatisticsModifiers; }

@@ -37,6 +37,7 @@ namespace AphelionData
             get { return new StatisticsValue(); }
         }
 
+        [ContentSerializerIgnore]
         public bool IsZero
         {
             get { return Equals(Zero); }

@@ -17,16 +17,19 @@ namespace AphelionData
         [ContentSerializer(Optional = true)]
         public Mod Mod3 { get; set; }
 
+        [ContentSerializerIgnore]
         public string Mod1Name
         {
             get { return Mod1 == null ? null : Mod1.Name; }
         }
 
+        [ContentSerializerIgnore]
         public string Mod2Name
         {
             get { return Mod2 == null ? null : Mod2.Name; }
         }
 
+        [ContentSerializerIgnore]
         public string Mod3Name
         {
             get { return Mod3 == null ? null : Mod3.Name; }
@@ -38,6 +41,7 @@ namespace AphelionData
         /// <summary>
         /// The mod ActiveMod selects, or null.
         /// </summary>
+        [ContentSerializerIgnore]
         public Mod GetActiveMod
         {
             get { return ActiveMod == 1 ? Mod1 : ActiveMod == 2 ? Mod2 : ActiveMod == 3 ? Mod3 : null; }
