@@ -36,8 +36,8 @@ namespace Aphelion
         protected override void LoadContent()
         {
             Fonts.LoadContent(Content);
-            // TODO(lead): CutsceneEngine.ScreenManager = ScreenManager;
-            // TODO(lead): ScreenManager.AddScreen(new MainMenuScreen());
+            CutsceneEngine.ScreenManager = ScreenManager;
+            ScreenManager.AddScreen(new MainMenuScreen());
             base.LoadContent();
         }
 

@@ -1,5 +1,6 @@
 #region Using Statements
 using Microsoft.Xna.Framework;
+using AphelionData;
 #endregion
 
 namespace Aphelion
@@ -12,6 +13,11 @@ namespace Aphelion
         public Vector2 MousePosition { get; private set; }
 
         public Vector2 PreviousMousePosition { get; private set; }
+
+        /// <summary>
+        /// Marks the point where walking by mouse started (TileEngine.MouseControlStart).
+        /// </summary>
+        public AnimatingSprite CursorAnimation { get; set; }
 
         /// <summary>
         /// Called by InputManager.Update once per frame.
