@@ -7,21 +7,25 @@ using Xunit;
 namespace Aphelion.Tests
 {
     /// <summary>
-    /// One real game with a ScreenManager for all tests (SDL allows one game per process); run the
-    /// tests under Xvfb.
+    /// One real game for all tests (SDL allows one game per process), started as Program starts it,
+    /// so its first frame opens the title screen; run the tests under Xvfb.
     /// </summary>
     public class GameFixture : IDisposable
     {
         public Game Game { get; private set; }
         public ScreenManager ScreenManager { get; private set; }
+        /// <summary>
+        /// The screens after the game's first frame.
+        /// </summary>
+        public GameScreen[] FirstScreens { get; private set; }
 
         public GameFixture()
         {
-            Game = new Game();
-            new GraphicsDeviceManager(Game);
-            ScreenManager = new ScreenManager(Game);
-            Game.Components.Add(ScreenManager);
+            AphelionGame game = new AphelionGame();
+            Game = game;
+            ScreenManager = game.ScreenManager;
             Game.RunOneFrame();
+            FirstScreens = ScreenManager.GetScreens();
         }
 
         /// <summary>
@@ -48,6 +52,27 @@ namespace Aphelion.Tests
         public void Frame(params Keys[] keys)
         {
             Frame(new MouseState(), keys);
+        }
+
+        /// <summary>
+        /// Presses and releases each key in turn, with a second of frames after each.
+        /// </summary>
+        public void Press(params Keys[] keys)
+        {
+            foreach (Keys key in keys)
+            {
+                Frame(key);
+                for (int i = 0; i < 10; i++)
+                    Frame();
+            }
+        }
+
+        /// <summary>
+        /// The topmost screen of the stack.
+        /// </summary>
+        public GameScreen Top
+        {
+            get { GameScreen[] screens = ScreenManager.GetScreens(); return screens[screens.Length - 1]; }
         }
 
         public void Dispose()
