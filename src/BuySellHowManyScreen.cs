@@ -112,12 +112,12 @@ namespace Aphelion
         }
 
         /// <summary>
-        /// Truncates toward zero after scaling; e.g. 3 items at GoldValue 15 with multiplier 0.5
-        /// gives 22.5, shown and charged as 22.
+        /// The unit price as the shop list shows it (truncated toward zero) times the amount; e.g.
+        /// 3 items at GoldValue 15 with multiplier 0.5 cost 3 x 7 = 21.
         /// </summary>
         protected int totalPrice(int amount)
         {
-            return (int)(amount * multiplier * gear.GoldValue);
+            return amount * (int)(multiplier * gear.GoldValue);
         }
 
         /// <summary>

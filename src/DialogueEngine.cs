@@ -229,7 +229,8 @@ namespace Aphelion
                         // The removed player's content managers are unloaded and then set to null.
                         // Any later use of that player has to load them again.
                         player.CombatContent.Unload();
-                        player.Content.Unload();
+                        if (player.Content != null)
+                            player.Content.Unload();
                         player.CombatContent = null;
                         player.Content = null;
                     }
@@ -316,7 +317,7 @@ namespace Aphelion
                     {
                         if (movementEntry.SpawnMapPosition != Point.Zero)
                         {
-                            NpcPlayerPositionSaveData playerPosSaveData = Session.PreviousNpcPositions.Find(delegate(NpcPlayerPositionSaveData pos) { return pos.CharacterName == movementEntry.CharacterName && pos.MapContentName == movementEntry.OnMap; });
+                            NpcPlayerPositionSaveData playerPosSaveData = Session.PreviousNpcPositions.Find(delegate(NpcPlayerPositionSaveData pos) { return pos.CharacterName == movementEntry.CharacterName && pos.MapContentName == Path.Combine("Maps", movementEntry.OnMap); });
                             if (playerPosSaveData != null)
                             {
                                 playerPosSaveData.TilePosition = movementEntry.SpawnMapPosition;
@@ -329,9 +330,6 @@ namespace Aphelion
                                 npcPlayerSaveData.NpcName = movementEntry.CharacterName;
                                 npcPlayerSaveData.TilePosition = movementEntry.SpawnMapPosition;
                                 npcPlayerSaveData.UpdateDirectionFromString(movementEntry.Direction);
-                                // New records store "Maps" plus the name, while the match above
-                                // compares against OnMap unchanged. Because of that, the removal
-                                // below matches with EndsWith.
                                 npcPlayerSaveData.MapContentName = Path.Combine("Maps", movementEntry.OnMap);
                                 Session.PreviousNpcPositions.Add(npcPlayerSaveData);
                             }
@@ -340,7 +338,7 @@ namespace Aphelion
                         if (movementEntry.Remove)
                         {
                             Session.PreviousNpcPositions.RemoveAll(delegate(NpcPlayerPositionSaveData pos) { return pos.CharacterName == movementEntry.CharacterName && pos.MapContentName.EndsWith(movementEntry.OnMap); });
-                            RemovedMapAssetSaveData removedNpcData = new RemovedMapAssetSaveData((movementEntry.OnMap.StartsWith("Maps\\") ? movementEntry.OnMap : Path.Combine("Maps\\", movementEntry.OnMap)), movementEntry.CharacterName);
+                            RemovedMapAssetSaveData removedNpcData = new RemovedMapAssetSaveData((movementEntry.OnMap.StartsWith("Maps\\") ? movementEntry.OnMap : Path.Combine("Maps", movementEntry.OnMap)), movementEntry.CharacterName);
                             Session.RemovedNpcs.Add(removedNpcData);
                         }
                     }
