@@ -161,7 +161,8 @@ namespace Aphelion
 
         /// <summary>
         /// A click on the entry's mouse-over area confirms the amount with the same sound and
-        /// selection as the keyboard select action.
+        /// selection as the keyboard select action, unless the list's own click handling has
+        /// already confirmed it (the screen is then exiting).
         /// </summary>
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
@@ -170,13 +171,13 @@ namespace Aphelion
             if (InputManager.MouseStateHasChanged())
             {
                 Vector2 entryPos = menuEntry.MouseOverPosition;
-                if (InputManager.IsMouseLeftButtonTriggered())
+                if (InputManager.IsMouseLeftButtonTriggered() && !IsExiting)
                 {
                     // check position & fire event
-                    if (InputManager.MouseCursor.MousePosition.X <= entryPos.X ||
-                    InputManager.MouseCursor.MousePosition.Y <= entryPos.Y ||
-                    InputManager.MouseCursor.MousePosition.X >= entryPos.X + menuEntry.MouseOverSize.X ||
-                    InputManager.MouseCursor.MousePosition.Y >= entryPos.Y + menuEntry.MouseOverSize.Y)
+                    if (InputManager.MouseCursor.MousePosition.X > entryPos.X &&
+                    InputManager.MouseCursor.MousePosition.Y > entryPos.Y &&
+                    InputManager.MouseCursor.MousePosition.X < entryPos.X + menuEntry.MouseOverSize.X &&
+                    InputManager.MouseCursor.MousePosition.Y < entryPos.Y + menuEntry.MouseOverSize.Y)
                     {
                         AudioManager.PlayCue("MenuSelect");
                         menuEntry.OnSelectEntry();
