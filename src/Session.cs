@@ -1368,6 +1368,7 @@ namespace Aphelion
             );
             singleton.savegame = data;
             singleton.filename = filename;
+            singleton.storageDevice = storageDevice;
             try {
                 storageDevice.BeginOpenContainer(SaveGameContainerName, singleton.openContainer, "container");
 
