@@ -57,7 +57,7 @@ namespace Aphelion
                 spriteBatch.DrawString( Fonts.DescriptionFont, Session.Party.PartyCredits.ToString( ), partyGoldPosition, Color.White );
 
                 // Calculate Time played
-                string hours = Session.TimePlayed.Hours.ToString( ).PadLeft( 2, '0' );
+                string hours = ((int)Session.TimePlayed.TotalHours).ToString( ).PadLeft( 2, '0' );
                 string minutes = Session.TimePlayed.Minutes.ToString( ).PadLeft( 2, '0' );
                 string seconds = Session.TimePlayed.Seconds.ToString( ).PadLeft( 2, '0' );
                 string timePlayed = hours + @":" + minutes + @":" + seconds;

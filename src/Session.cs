@@ -1362,7 +1362,7 @@ namespace Aphelion
             bool NG = spEntry.Savepoint.NewGamePlus;
             SaveGameData data = new SaveGameData(Party, singleton.removedMapChests, singleton.removedNpcs,
                 singleton.removedDialogueEvents, singleton.removedCutsceneEvents, singleton.previousNpcPositions,
-                singleton.mapsAlreadyEntered, singleton.timePlayed.Hours, singleton.timePlayed.Minutes,
+                singleton.mapsAlreadyEntered, (int)singleton.timePlayed.TotalHours, singleton.timePlayed.Minutes,
                 singleton.timePlayed.Seconds, singleton.timesGameFinished, TileEngine.Map.AssetName,
                 TileEngine.PartyLeaderPosition, spEntry.Description, NG, GameMode
             );
