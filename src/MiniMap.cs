@@ -54,6 +54,7 @@ namespace Aphelion
         static RenderTarget2D miniMapRenderTarget;
         static int sourceSize;
         static bool isActive = false;
+        static bool isBaked;
         static Texture2D stencilMaskTexture;
         static Texture2D frameTexture;
         static Blocking[] surroundingTiles;
@@ -475,7 +476,8 @@ namespace Aphelion
         /// <summary>
         /// Order matters. The neighbour flags must exist before baking, the sprites must exist
         /// before CreateMinimapTexture draws them, and they can only be released after baking.
-        /// Needs TileEngine.Map and the graphics device to be ready.
+        /// Needs TileEngine.Map and the graphics device to be ready. The baking draws, which
+        /// MonoGame allows on the game thread only, so the next Render does it.
         /// </summary>
         public static void Initialize()
         {
@@ -492,8 +494,7 @@ namespace Aphelion
 
             SetUpTextures();
 
-            CreateMinimapTexture();
-            ReleaseTextures();
+            isBaked = false;
             isActive = true;
         }
 
@@ -551,6 +552,8 @@ namespace Aphelion
                 {
                     for (mapPosition.X = 0; mapPosition.X < mapDimensions.X; mapPosition.X++)
                     {
+                        colorPosition.X = miniMapTileSize * mapPosition.X;
+                        colorPosition.Y = miniMapTileSize * mapPosition.Y;
                         // Check if we are blocked
 
                         if (TileEngine.Map.IsBlocked(mapPosition))
@@ -636,11 +639,6 @@ namespace Aphelion
                             }
                         }
 
-
-
-                        // The draw position is updated after the draw for the current tile.
-                        colorPosition.X = miniMapTileSize * mapPosition.X;
-                        colorPosition.Y = miniMapTileSize * mapPosition.Y;
                     }
                 }
                 #endregion
@@ -717,6 +715,12 @@ namespace Aphelion
             {
                 return;
             }
+            if (!isBaked)
+            {
+                CreateMinimapTexture();
+                ReleaseTextures();
+                isBaked = true;
+            }
             // Buffer.
             SpriteBatch spriteBatch = Session.ScreenManager.SpriteBatch;
             // Calculate source Rectangle's size (400x400 or the size of the minimap texture).
@@ -755,13 +759,13 @@ namespace Aphelion
             }
 
 
-            // The marker's position is relative to the window, shifted 5 pixels left and 2 pixels
-            // up from the tile's pixel position.
-            PlayerPosition = new Rectangle((int)(TileEngine.PartyLeaderPosition.TilePosition.X * miniMapTileSize - miniMapArea.X - (miniMapTileSize)), (int)(TileEngine.PartyLeaderPosition.TilePosition.Y * miniMapTileSize - miniMapArea.Y - 2), miniMapTileSize, miniMapTileSize);
+            // The marker's position is relative to the window, shifted 2 pixels up from the tile's
+            // pixel position.
+            PlayerPosition = new Rectangle((int)(TileEngine.PartyLeaderPosition.TilePosition.X * miniMapTileSize - miniMapArea.X), (int)(TileEngine.PartyLeaderPosition.TilePosition.Y * miniMapTileSize - miniMapArea.Y - 2), miniMapTileSize, miniMapTileSize);
 
-            // Created once, with the sourceSize of the first call. It needs a stencil buffer for
+            // Created again when sourceSize changes (another map). It needs a stencil buffer for
             // the mask passes.
-            if (miniMapRenderTarget == null)
+            if (miniMapRenderTarget == null || miniMapRenderTarget.Width != sourceSize)
             {
                 miniMapRenderTarget = new RenderTarget2D(spriteBatch.GraphicsDevice,
                                 sourceSize, sourceSize, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.DiscardContents);

@@ -414,15 +414,16 @@ namespace Aphelion
         #region Player Radius
 
         /// <summary>
-        /// delta is player minus object, and XNA screen Y grows downward, so deltaY &gt;= 0 means
-        /// the object is at or above the player. Straight directions also limit the sideways offset
+        /// deltaX is object minus player and deltaY player minus object, and XNA screen Y grows
+        /// downward, so deltaX &lt;= 0 means the object is at or west of the player and deltaY &gt;= 0
+        /// at or above it. Straight directions also limit the sideways offset
         /// to straightTolerance, while diagonals accept the whole quadrant. Example: tolerance 1,
-        /// player (5,5), object (6,3), facing North gives deltaX -1 and deltaY 2, so the result is
+        /// player (5,5), object (6,3), facing North gives deltaX 1 and deltaY 2, so the result is
         /// true.
         /// </summary>
         public static bool PlayerIsLookingAtObject(Direction playerDirection, Xna.Point playerPosition, Xna.Point objectPosition, int straightTolerance)
         {
-            int deltaX = playerPosition.X - objectPosition.X;
+            int deltaX = objectPosition.X - playerPosition.X;
             int deltaY = playerPosition.Y - objectPosition.Y;
             bool deltaYOk = Math.Abs(deltaY) <= straightTolerance;
             bool deltaXOk = Math.Abs(deltaX) <= straightTolerance;
@@ -451,13 +452,14 @@ namespace Aphelion
         }
         /// <summary>
         /// a, b, c, d are signed gaps from the player to each edge of the rectangle, and
-        /// deltaX/deltaY are the gaps outside it, 0 when the player is within that span. Example:
-        /// range X 3..6 and player X 8 give a = -5 and b = 2, so deltaX is 2.
+        /// deltaX/deltaY are the gaps outside it, 0 when the player is within that span; a &gt;= 0
+        /// means the rectangle reaches no farther east than the player. Example: range X 3..6 and
+        /// player X 8 give a = 2 and b = -5, so deltaX is 2.
         /// </summary>
         public static bool PlayerIsLookingAtObject(Direction playerDirection, Xna.Point playerPosition, Xna.Point rangeStart, Xna.Point rangeEnd, int straightTolerance)
         {
-            int a = rangeStart.X - playerPosition.X;
-            int b = playerPosition.X - rangeEnd.X;
+            int a = playerPosition.X - rangeEnd.X;
+            int b = rangeStart.X - playerPosition.X;
             int c = rangeStart.Y - playerPosition.Y;
             int d = playerPosition.Y - rangeEnd.Y;
             int deltaX = a > 0 ? a : (b > 0 ? b : 0);
