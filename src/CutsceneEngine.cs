@@ -559,10 +559,11 @@ namespace Aphelion
 
         public static void Draw(Cutscene cutscene, bool drawDialogue, SpriteBatch spriteBatch, GameTime gameTime)
         {
-            // Restarts the batch so images sort by layer depth and use non-premultiplied alpha;
-            // the caller's batch is begun again with default settings at the end.
+            // Restarts the batch with non-premultiplied alpha, drawing in call order (everything is
+            // at depth 0, which BackToFront would shuffle); the caller's batch is begun again with
+            // default settings at the end.
             spriteBatch.End();
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             // Sorts the shared list by Level. The caller's order is lost because List.Sort
             // reorders in place and is not stable among equal levels.
             cutscene.Images.Sort((i1, i2) => { if (i1 == null || i2 == null) return 0; if (i1.Level < i2.Level) return -1; else if (i1.Level == i2.Level) return 0; else return 1; });
