@@ -523,10 +523,10 @@ namespace Aphelion
                     }
 
                     // Timers are decremented after the switch check, so a newly entered state
-                    // loses one frame of time at once.
-                    if (cutscene.CurrentState.CurrentMaxTimeActive > 0)
+                    // loses one frame of time at once. Leaving the last state leaves none.
+                    if (cutscene.CurrentState != null && cutscene.CurrentState.CurrentMaxTimeActive > 0)
                         cutscene.CurrentState.CurrentMaxTimeActive -= elapsedGameTime;
-                    if (cutscene.CurrentState.CurrentMinTimeActive > 0)
+                    if (cutscene.CurrentState != null && cutscene.CurrentState.CurrentMinTimeActive > 0)
                         cutscene.CurrentState.CurrentMinTimeActive -= elapsedGameTime;
                 }
 

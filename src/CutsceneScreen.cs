@@ -188,6 +188,9 @@ namespace Aphelion
                             activeCutscene.Dialogue.PreviousDialogueEntry.DialogueToJumpTo.DialogueList;
                         activeCutscene.Dialogue.Finished = false;
                         activeCutscene.Dialogue.CurrentEntry = -1;
+                        // Without this the jump entry would stay the previous entry, and the
+                        // jump (with the first entry's effects) would run again next frame.
+                        activeCutscene.Dialogue.CurrentDialogueEntry = null;
 
                         activeCutscene.Dialogue.LoadContent(Session.SessionContent);
                         DialogueEngine.Initialize(activeCutscene.Dialogue);

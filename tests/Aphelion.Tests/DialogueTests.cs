@@ -1,0 +1,203 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Aphelion;
+using AphelionData;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Aphelion.Tests
+{
+    /// <summary>
+    /// Dialogues, cutscenes and the shop in a new game started from the title screen.
+    /// </summary>
+    [Collection("Game")]
+    public class DialogueTests : IDisposable
+    {
+        class TitleScreen : MainMenuScreen
+        {
+            public void Choose(int entry)
+            {
+                selectedEntry = entry;
+                OnSelectEntry(entry);
+            }
+        }
+
+        static readonly MethodInfo runQueuedDeviceWork = typeof(Game).Assembly
+            .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic);
+
+        readonly GameFixture game;
+
+        public DialogueTests(GameFixture game)
+        {
+            this.game = game;
+            game.Clear();
+            TitleScreen title = new TitleScreen();
+            game.ScreenManager.AddScreen(title);
+            title.Choose(0);
+            for (int i = 0; (LoadingScreen.IsActive || !(game.Top is GameplayScreen)) && i < 5000; i++)
+            {
+                Frames(1, i % 2 == 0 ? new[] { Keys.Enter } : new Keys[0]);
+                Thread.Sleep(1);
+            }
+            Frames(2);
+        }
+
+        void Frames(int count, params Keys[] keys)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                runQueuedDeviceWork.Invoke(null, null);
+                game.Frame(keys);
+            }
+        }
+
+        void Press(Keys key)
+        {
+            Frames(1, key);
+            Frames(3);
+        }
+
+        void Click(Vector2 at)
+        {
+            MouseState pressed = new MouseState((int)at.X, (int)at.Y, 0, ButtonState.Pressed, 0, 0, 0, 0);
+            game.Frame(pressed);
+            game.Frame(new MouseState((int)at.X, (int)at.Y, 0, 0, 0, 0, 0, 0));
+            Frames(2);
+        }
+
+        public void Dispose()
+        {
+            for (int i = 0; i < 5000 && Session.Preloader.Values.Any(t => t.IsAlive); i++)
+            {
+                runQueuedDeviceWork.Invoke(null, null);
+                Thread.Sleep(1);
+            }
+            Session.EndSession();
+        }
+
+        static ContentEntry<Gear> Medkits(int count)
+        {
+            ContentEntry<Gear> entry = new ContentEntry<Gear> { ContentName = @"Items\Medkit", Count = count };
+            entry.LoadContent(Session.SessionContent, "Gear");
+            return entry;
+        }
+
+        static int MedkitCount
+        {
+            get { ContentEntry<Gear> e = Session.Party.InventoryFind(g => g.Content.Name == "Medkit"); return e == null ? 0 : e.Count; }
+        }
+
+        [Fact]
+        public void DialogueGivesAndTakesItemsAndChangesTheParty()
+        {
+            Dialogue dialogue = new Dialogue();
+            dialogue.DialogueList.Add(new DialogueEntry { Text = "a", ItemToAdd = Medkits(3) });
+            DialogueEntry second = new DialogueEntry { Text = "b", ItemToRemove = Medkits(1) };
+            second.MovementEntries.Add(new MovementEntry { CharacterName = "Delith", AddToParty = true });
+            second.MovementEntries.Add(new MovementEntry { CharacterName = "Rita", RemoveFromParty = true });
+            dialogue.DialogueList.Add(second);
+            dialogue.DialogueList.Add(new DialogueEntry { Text = "c", RequiredItem = "Forest Key", ItemToAdd = Medkits(5) });
+            dialogue.LoadContent(Session.SessionContent);
+            game.ScreenManager.AddScreen(new CutsceneScreen(dialogue));
+            Frames(2);
+            Assert.Equal(3, MedkitCount);
+
+            Press(Keys.Enter);
+            Assert.Equal(2, MedkitCount);
+            Assert.Equal(new[] { "Savion", "Ashley", "Drake" }, Session.Party.ActivePlayers.Select(p => p.Name));
+            Assert.Equal("Delith", Assert.Single(Session.Party.InactivePlayers).Name);
+            Assert.Equal("Rita", Assert.Single(Session.Party.PlayersNotInParty).Name);
+
+            Press(Keys.Enter);
+            Assert.Equal(2, MedkitCount);
+            Assert.Same(Session.GameplayScreen, game.Top);
+        }
+
+        [Fact]
+        public void JumpedToDialogueRunsItsFirstEntryOnce()
+        {
+            Dialogue dialogue = new Dialogue();
+            dialogue.DialogueList.Add(new DialogueEntry { AutoContinue = 1, JumpToDialogue = "TerminalOff" });
+            dialogue.LoadContent(Session.SessionContent);
+            game.ScreenManager.AddScreen(new CutsceneScreen(dialogue));
+            Frames(4);
+            Assert.Equal(1, MedkitCount);
+        }
+
+        [Fact]
+        public void SpawnOnAnotherMapIsRecordedOnceUnderThatMapsName()
+        {
+            Dialogue dialogue = new Dialogue();
+            foreach (int x in new[] { 4, 6 })
+            {
+                DialogueEntry entry = new DialogueEntry { Text = "s" };
+                entry.MovementEntries.Add(new MovementEntry { CharacterName = "Guard", OnMap = "Forest", SpawnMapPosition = new Point(x, 4) });
+                dialogue.DialogueList.Add(entry);
+            }
+            TileEngine.Map.NpcPositions.RemoveAll(p => p.CharacterName == "Guard");
+            dialogue.LoadContent(Session.SessionContent);
+            game.ScreenManager.AddScreen(new CutsceneScreen(dialogue));
+            Frames(2);
+            Press(Keys.Enter);
+
+            NpcPlayerPositionSaveData record = Assert.Single(Session.PreviousNpcPositions);
+            Assert.Equal(System.IO.Path.Combine("Maps", "Forest"), record.MapContentName);
+            Assert.Equal(new Point(6, 4), record.TilePosition);
+        }
+
+        [Fact]
+        public void CutsceneEventRunsItsStatesToTheEnd()
+        {
+            Cutscene cutscene = TileEngine.Map.Cutscenes.Find(c => c.Name == "TownOmen");
+            TileEngine.PartyLeaderPosition.TilePosition = new Point(9, 12);
+            Frames(8, Keys.Left);
+            Assert.IsType<CutsceneScreen>(game.Top);
+            Assert.Empty(TileEngine.Map.CutsceneEvents);
+
+            string states = "";
+            for (int i = 0; i < 400 && game.Top is CutsceneScreen; i++)
+            {
+                if (cutscene.CurrentState != null && !states.EndsWith(cutscene.CurrentState.Name))
+                    states += " " + cutscene.CurrentState.Name;
+                Frames(1, i % 4 == 0 && cutscene.DialogueStack.Count > 0 ? new[] { Keys.Enter } : new Keys[0]);
+            }
+            Assert.Equal(" Darken Sky Talk Flash Clear", states);
+            Assert.True(cutscene.Finished);
+            Assert.Same(Session.GameplayScreen, game.Top);
+        }
+
+        [Fact]
+        public void PurchaseAndSaleChangeCreditsAndInventoryByTheListedPrices()
+        {
+            Store store = new Store { BuyMultiplier = 1.02f, SellMultiplier = 0.5f };
+            store.GearContentNames.Add(@"Items\Medkit");
+            store.LoadContent(Session.SessionContent);
+            Session.Party.PartyCredits = 80;
+            Session.EncounterStore(new MapEntry<Store> { Content = store });
+            Frames(2);
+
+            Press(Keys.Enter);
+            Press(Keys.Enter);
+            Assert.IsType<BuyHowManyScreen>(game.Top);
+            Press(Keys.Up);
+            Press(Keys.Up);
+            Press(Keys.Enter);
+            Assert.Equal(0, Session.Party.PartyCredits);
+            Assert.Equal(2, MedkitCount);
+
+            Press(Keys.Escape);
+            Press(Keys.Right);
+            Press(Keys.Enter);
+            Press(Keys.Enter);
+            Assert.IsType<SellHowManyScreen>(game.Top);
+            Click(new Vector2(100, 100));
+            Assert.IsType<SellHowManyScreen>(game.Top);
+            Click(new Vector2(539, 566));
+            Assert.Equal(20, Session.Party.PartyCredits);
+            Assert.Equal(1, MedkitCount);
+        }
+    }
+}
