@@ -240,7 +240,7 @@ namespace Aphelion
                 // Names without the prefix are put under Maps, so "Town" becomes "Maps\Town". This
                 // full name is the one compared, recorded in mapsAlreadyEntered and saved.
                 string realContentName = contentName;
-                if (!realContentName.StartsWith(@"Maps\"))
+                if (!realContentName.StartsWith(@"Maps\") && !realContentName.StartsWith("Maps" + Path.DirectorySeparatorChar))
                     realContentName = Path.Combine("Maps", realContentName);
 
                 // Re-entering the current map only moves the party and returns early. Nothing is
