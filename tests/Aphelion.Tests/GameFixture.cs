@@ -41,12 +41,14 @@ namespace Aphelion.Tests
         }
 
         /// <summary>
-        /// Runs one 100 ms frame of input and screen updates with these keys held and this mouse.
+        /// Runs one 100 ms frame of input, screen updates and drawing with these keys held and this mouse.
         /// </summary>
         public void Frame(MouseState mouse, params Keys[] keys)
         {
             InputManager.Update(new KeyboardState(keys), mouse, new GamePadState());
-            ScreenManager.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(100)));
+            GameTime gameTime = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(100));
+            ScreenManager.Update(gameTime);
+            ScreenManager.Draw(gameTime);
         }
 
         public void Frame(params Keys[] keys)

@@ -9,19 +9,6 @@ namespace Aphelion.Tests
     [Collection("Game")]
     public class TitleScreenTests
     {
-        /// <summary>
-        /// The title screen, with its entries chosen as its own key handler chooses them (it reads
-        /// the keyboard itself, so the test cannot press keys for it).
-        /// </summary>
-        class TitleScreen : MainMenuScreen
-        {
-            public void Choose(int entry)
-            {
-                selectedEntry = entry;
-                OnSelectEntry(entry);
-            }
-        }
-
         readonly GameFixture game;
 
         public TitleScreenTests(GameFixture game)
@@ -40,7 +27,7 @@ namespace Aphelion.Tests
         {
             Environment.SetEnvironmentVariable("APHELION_SAVE_DIR", Path.Combine(Path.GetTempPath(), "aphelion-title-test"));
             game.Clear();
-            TitleScreen title = new TitleScreen();
+            NewGameTests.TitleScreen title = new NewGameTests.TitleScreen();
             game.ScreenManager.AddScreen(title);
             game.Press();
 
