@@ -3,7 +3,7 @@ using AphelionData;
 namespace Aphelion
 {
     /// <summary>
-    /// A monster in a battle.
+    /// A monster in a battle, with its own copy of the statistics it starts with.
     /// </summary>
     public class CombatantMonster : Combatant
     {
@@ -11,8 +11,12 @@ namespace Aphelion
 
         public Monster Monster { get; private set; }
         public override FightingCharacter Character { get { return Monster; } }
-        public override StatisticsValue Statistics { get { return statistics; } }
-        public override StatisticsValue CharacterStatistics { get { return Monster.CharacterStatistics; } }
+
+        protected override StatisticsValue CurrentStatistics
+        {
+            get { return statistics; }
+            set { statistics = value; }
+        }
 
         public CombatantMonster(Monster monster)
         {

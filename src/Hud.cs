@@ -486,7 +486,7 @@ namespace Aphelion
         /// combatants only. The first pass (j == 0) skips anyone whose turn is already taken and
         /// shows the attacks left this round; later passes list everyone again and show full
         /// AttacksAvailable, so the strip runs on into the next round. If no living combatant has
-        /// positive initiative, nothing is drawn in a pass and the outer loop never ends.
+        /// positive initiative, a later pass draws nothing and the strip ends there.
         /// </summary>
         private void DrawInitiativeBox(Vector2 position)
         {
@@ -511,6 +511,8 @@ namespace Aphelion
             //loop for drawing
             while (i <= 5)
             {
+                int drawnBefore = i;
+
                 //check that the previous cycles make it through all of the combatants
                 if (j == 0)
                 {
@@ -614,6 +616,8 @@ namespace Aphelion
 
                 //check which set has been drawn
                 j++;
+                if (j > 1 && i == drawnBefore)
+                    break;
             }
         }
         #endregion

@@ -101,8 +101,10 @@ namespace Aphelion
                     break;
 
                 case CombatActionStage.Executing:
-                    // For melee this is the attacker's stopping point beside the target.
-                    this.skillSpritePosition = this.Combatant.OriginalPosition + advanceDirection * totalAdvanceDistance;
+                    // For melee this is the attacker's stopping point beside the target; other
+                    // skills strike where the projectile ended, on the target.
+                    this.skillSpritePosition = this.skill.IsMeleeAttack ?
+                        this.Combatant.OriginalPosition + advanceDirection * totalAdvanceDistance : this.Target.Position;
 
                     this.skill.SkillSprite.PlayAnimation("Impact");
                     // Restarting the impact animation matters because ApplySkill matches

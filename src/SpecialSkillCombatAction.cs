@@ -3,16 +3,13 @@ using AphelionData;
 namespace Aphelion
 {
     /// <summary>
-    /// Uses a special skill of the skill tree in battle.
+    /// Uses a special skill of the skill tree in battle: its skill runs as any other skill.
     /// </summary>
-    public class SpecialSkillCombatAction : CombatAction
+    class SpecialSkillCombatAction : SkillCombatAction
     {
-        private SpecialSkill specialSkill;
-
         public SpecialSkillCombatAction(Combatant combatant, SpecialSkill specialSkill)
-            : base(combatant)
+            : base(combatant, specialSkill.Skill)
         {
-            this.specialSkill = specialSkill;
         }
     }
 }
