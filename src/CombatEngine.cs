@@ -269,8 +269,9 @@ namespace Aphelion
                 if (HighlightedCombatant.AttacksTaken == 0)
                 {
                     // Damage over time may end the combatant, and stasis holds it for the turn.
+                    bool isHeld = HighlightedCombatant.DoTStatistics.EntryWithStatusEffectExists(StatusEffectType.Stasis);
                     HighlightedCombatant.StartTurn();
-                    if (HighlightedCombatant.IsDeadOrDying || HighlightedCombatant.DoTStatistics.EntryWithStatusEffectExists(StatusEffectType.Stasis))
+                    if (HighlightedCombatant.IsDeadOrDying || isHeld)
                     {
                         HighlightedCombatant.AttacksTaken = HighlightedCombatant.AttacksAvailable - 1;
                         EndTurn();
