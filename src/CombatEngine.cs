@@ -171,7 +171,7 @@ namespace Aphelion
             {
                 int i = combatant is CombatantPlayer ? players.Count : monsters.Count;
                 combatant.OriginalPosition = combatant is CombatantPlayer ?
-                    new Vector2(920 + 50 * i, 150 + 110 * i) : new Vector2(300 - 50 * (i % 3) - 160 * (i / 3), 150 + 110 * (i % 3));
+                    new Vector2(920 + 50 * i, 150 + 110 * i) : new Vector2(400 - 70 * (i % 3) - 160 * (i / 3), 140 + 100 * (i % 3));
                 combatant.Position = combatant.OriginalPosition;
                 combatant.CombatSprite.PlayAnimation("Combat-Idle");
                 if (combatant is CombatantPlayer)
