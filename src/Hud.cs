@@ -832,8 +832,7 @@ namespace Aphelion
                         Inventory = Session.Party.InventoryFindAll(delegate(ContentEntry<Gear> gear)
                         {
                             return (gear.Content is Item) &&
-                                (((Item)gear.Content).Usage == Item.ItemUsage.HealthRestoration ||
-                                ((Item)gear.Content).Usage == Item.ItemUsage.EnergyRestoration);
+                                (((Item)gear.Content).Usage & (Item.ItemUsage.HealthRestoration | Item.ItemUsage.EnergyRestoration)) != 0;
                         });
 
                         //sort item names alphebetically
