@@ -251,10 +251,15 @@ namespace Aphelion
             }
             if (players.TrueForAll(player => player.IsDeadOrDying))
             {
+                // The session ends and the title screen returns behind a loading screen, so the
+                // map screen stops using the session first.
                 ScreenManager screenManager = Session.ScreenManager;
                 EndCombat(false);
-                Session.EndSession();
-                screenManager.AddScreen(new MainMenuScreen());
+                LoadingScreen.Load(screenManager, () =>
+                {
+                    Session.EndSession();
+                    screenManager.AddScreen(new MainMenuScreen());
+                });
                 return;
             }
 
