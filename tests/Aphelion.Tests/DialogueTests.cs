@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using Aphelion;
 using AphelionData;
 using Microsoft.Xna.Framework;
@@ -14,68 +12,18 @@ namespace Aphelion.Tests
     /// Dialogues, cutscenes and the shop in a new game started from the title screen.
     /// </summary>
     [Collection("Game")]
-    public class DialogueTests : IDisposable
+    public class DialogueTests : NewGameTests
     {
-        class TitleScreen : MainMenuScreen
-        {
-            public void Choose(int entry)
-            {
-                selectedEntry = entry;
-                OnSelectEntry(entry);
-            }
-        }
-
-        static readonly MethodInfo runQueuedDeviceWork = typeof(Game).Assembly
-            .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic);
-
-        readonly GameFixture game;
-
         public DialogueTests(GameFixture game)
+            : base(game)
         {
-            this.game = game;
-            game.Clear();
-            TitleScreen title = new TitleScreen();
-            game.ScreenManager.AddScreen(title);
-            title.Choose(0);
-            for (int i = 0; (LoadingScreen.IsActive || !(game.Top is GameplayScreen)) && i < 5000; i++)
-            {
-                Frames(1, i % 2 == 0 ? new[] { Keys.Enter } : new Keys[0]);
-                Thread.Sleep(1);
-            }
-            Frames(2);
-        }
-
-        void Frames(int count, params Keys[] keys)
-        {
-            for (int i = 0; i < count; i++)
-            {
-                runQueuedDeviceWork.Invoke(null, null);
-                game.Frame(keys);
-            }
-        }
-
-        void Press(Keys key)
-        {
-            Frames(1, key);
-            Frames(3);
         }
 
         void Click(Vector2 at)
         {
-            MouseState pressed = new MouseState((int)at.X, (int)at.Y, 0, ButtonState.Pressed, 0, 0, 0, 0);
-            game.Frame(pressed);
+            game.Frame(new MouseState((int)at.X, (int)at.Y, 0, ButtonState.Pressed, 0, 0, 0, 0));
             game.Frame(new MouseState((int)at.X, (int)at.Y, 0, 0, 0, 0, 0, 0));
             Frames(2);
-        }
-
-        public void Dispose()
-        {
-            for (int i = 0; i < 5000 && Session.Preloader.Values.Any(t => t.IsAlive); i++)
-            {
-                runQueuedDeviceWork.Invoke(null, null);
-                Thread.Sleep(1);
-            }
-            Session.EndSession();
         }
 
         static ContentEntry<Gear> Medkits(int count)
@@ -112,6 +60,7 @@ namespace Aphelion.Tests
             Assert.Equal("Rita", Assert.Single(Session.Party.PlayersNotInParty).Name);
 
             Press(Keys.Enter);
+            Frames(2);
             Assert.Equal(2, MedkitCount);
             Assert.Same(Session.GameplayScreen, game.Top);
         }
@@ -152,8 +101,8 @@ namespace Aphelion.Tests
         public void CutsceneEventRunsItsStatesToTheEnd()
         {
             Cutscene cutscene = TileEngine.Map.Cutscenes.Find(c => c.Name == "TownOmen");
-            TileEngine.PartyLeaderPosition.TilePosition = new Point(9, 12);
-            Frames(8, Keys.Left);
+            Leader.TilePosition = new Point(9, 12);
+            Hold(Keys.Left, 8);
             Assert.IsType<CutsceneScreen>(game.Top);
             Assert.Empty(TileEngine.Map.CutsceneEvents);
 
