@@ -40,7 +40,6 @@ namespace Aphelion.Tests
 
             // Under a popup the bottom screen stays visible but only the popup gets the input.
             game.Frame();
-            manager.Draw(new GameTime());
             Assert.Equal(new[] { 0, 1 }, new[] { bottom.Inputs, popup.Inputs });
             Assert.True(popup.IsActive);
             Assert.False(bottom.IsActive);
@@ -52,7 +51,6 @@ namespace Aphelion.Tests
             manager.AddScreen(cover);
             cover.InputBlocked = true;
             game.Frame();
-            manager.Draw(new GameTime());
             Assert.Equal(ScreenState.Hidden, bottom.ScreenState);
             Assert.Equal(new[] { 0, 1, 0 }, new[] { bottom.Inputs, popup.Inputs, cover.Inputs });
             Assert.Equal(new[] { 1, 1, 1 }, new[] { bottom.Draws, popup.Draws, cover.Draws });
