@@ -451,16 +451,15 @@ namespace Aphelion
             foreach (CraftingIngredient entry in craftingItem.ItemsRequired)
             {
                 inventoryEntry = Session.Party.InventoryFind(i => i.ContentName == entry.ItemName);
-                // White when enough is owned, red when some but too few are owned, and red with a
-                // count of 0 when none is owned. The number shown is the required Quantity in the
-                // first two cases, not the owned count.
+                // The owned count: white when enough is owned, red when some but too few are
+                // owned, and red with a count of 0 when none is owned.
                 if (inventoryEntry != null && inventoryEntry.Count >= entry.Quantity)
                 {
-                    spriteBatch.DrawString(Fonts.DescriptionFont, entry.Quantity + " x " + inventoryEntry.Content.Name, nextStatPosition, Color.White);
+                    spriteBatch.DrawString(Fonts.DescriptionFont, inventoryEntry.Count + " x " + inventoryEntry.Content.Name, nextStatPosition, Color.White);
                 }
                 else if (inventoryEntry != null)
                 {
-                    spriteBatch.DrawString(Fonts.DescriptionFont, entry.Quantity + " x " + inventoryEntry.Content.Name, nextStatPosition, Color.Red);
+                    spriteBatch.DrawString(Fonts.DescriptionFont, inventoryEntry.Count + " x " + inventoryEntry.Content.Name, nextStatPosition, Color.Red);
                 }
                 else
                 {

@@ -803,6 +803,8 @@ namespace Aphelion
             {
                 clonedPlayer.UnequipWeapon(); ;
 
+                // A copy, so the preview never resets the mod of a weapon another player holds.
+                equipment = (Weapon)equipment.Clone();
                 (equipment as Weapon).ActiveMod = 0;
 
                 clonedPlayer.Equip(equipment);
@@ -851,6 +853,9 @@ namespace Aphelion
                     Session.Party.AddToInventory(equippedWeapon, 1);
                 }
 
+                // The inventory entry's weapon is shared by every copy of it, so the player gets
+                // its own copy and its own ActiveMod.
+                equipment = (Weapon)equipment.Clone();
                 (equipment as Weapon).ActiveMod = 0;
 
                 player.Equip(equipment);

@@ -748,7 +748,7 @@ namespace Aphelion
 
             player.StatisticsModifiers += effect;
             // Modifiers are clamped at zero after the effect is added, so an effect can never push
-            // a modifier negative.
+            // a statistic past its maximum.
             player.StatisticsModifiers.ApplyMinimum(StatisticsValue.Zero);
 
             // An effect that leaves the statistics unchanged, such as healing at full health,
