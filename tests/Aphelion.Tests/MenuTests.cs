@@ -1,0 +1,219 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Aphelion;
+using AphelionData;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Aphelion.Tests
+{
+    /// <summary>
+    /// Each test starts a new game from the title screen, opens the world menu with Escape and
+    /// drives its screens with keys, as a player does.
+    /// </summary>
+    [Collection("Game")]
+    public class MenuTests : IDisposable
+    {
+        class TitleScreen : MainMenuScreen
+        {
+            public void Choose(int entry)
+            {
+                selectedEntry = entry;
+                OnSelectEntry(entry);
+            }
+        }
+
+        /// <summary>
+        /// Runs the device work the loading threads queue for the game thread.
+        /// </summary>
+        static readonly MethodInfo runQueuedDeviceWork = typeof(Microsoft.Xna.Framework.Game).Assembly
+            .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic);
+
+        readonly GameFixture game;
+
+        public MenuTests(GameFixture game)
+        {
+            this.game = game;
+            game.Clear();
+            TitleScreen title = new TitleScreen();
+            game.ScreenManager.AddScreen(title);
+            title.Choose(0);
+            for (int i = 0; i < 5000 && (LoadingScreen.IsActive || !(game.Top is GameplayScreen)); i++)
+            {
+                Frame(i % 2 == 0 ? Keys.Enter : Keys.None);
+                Thread.Sleep(1);
+            }
+            WaitForLoaders();
+        }
+
+        /// <summary>
+        /// Waits for the session's loading threads, doing the device work they queue.
+        /// </summary>
+        static void WaitForLoaders()
+        {
+            for (int i = 0; i < 5000 && Session.Preloader.Values.Any(t => t.IsAlive); i++)
+            {
+                runQueuedDeviceWork.Invoke(null, null);
+                Thread.Sleep(1);
+            }
+        }
+
+        void Frame(params Keys[] keys)
+        {
+            runQueuedDeviceWork.Invoke(null, null);
+            game.Frame(keys);
+        }
+
+        /// <summary>
+        /// Presses each key in turn, with frames after it for transitions.
+        /// </summary>
+        void Press(params Keys[] keys)
+        {
+            foreach (Keys key in keys)
+            {
+                Frame(key);
+                for (int i = 0; i < 6; i++)
+                    Frame();
+            }
+        }
+
+        static Gear Give(string name, int count)
+        {
+            Gear gear = Session.SessionContent.Load<Gear>(@"Gear\" + name);
+            gear.AssetName = @"Gear\" + name;
+            Session.Party.AddToInventory(gear, count);
+            return gear;
+        }
+
+        static int Count(string name)
+        {
+            ContentEntry<Gear> entry = Session.Party.InventoryFind(e => e.ContentName == name);
+            return entry == null ? 0 : entry.Count;
+        }
+
+        static Player Member(string name)
+        {
+            return Session.Party.AllPlayersFind(p => p.Name == name);
+        }
+
+        public void Dispose()
+        {
+            WaitForLoaders();
+            Session.EndSession();
+        }
+
+        [Fact]
+        public void UsingAnItemChangesTheTargetAndTakesOneFromTheInventory()
+        {
+            Give(@"Items\Stimpack", 2);
+            Member("Savion").StatisticsModifiers.HealthPoints = -50;
+            Press(Keys.Escape);
+            Assert.IsType<PauseGameMenu>(game.Top);
+            Press(Keys.Enter, Keys.Enter, Keys.Enter, Keys.Enter);
+            Assert.IsType<ItemMenu>(game.Top);
+            Assert.Equal(-10, Member("Savion").StatisticsModifiers.HealthPoints);
+            Assert.Equal(1, Count(@"Items\Stimpack"));
+
+            // On Ashley, at full health, it does nothing and stays; the last one heals Savion.
+            Press(Keys.Down, Keys.Enter);
+            Assert.Equal(1, Count(@"Items\Stimpack"));
+            Press(Keys.Up, Keys.Enter);
+            Assert.Equal(0, Member("Savion").StatisticsModifiers.HealthPoints);
+            Assert.Equal(0, Count(@"Items\Stimpack"));
+        }
+
+        [Fact]
+        public void MendHealsTheTargetAndItsNeighbourAndCostsTheUserEnergy()
+        {
+            Member("Savion").StatisticsModifiers.HealthPoints = -60;
+            Member("Ashley").StatisticsModifiers.HealthPoints = -60;
+            Press(Keys.Escape, Keys.Down, Keys.Enter, Keys.Right, Keys.Enter, Keys.Enter, Keys.Enter);
+            Assert.IsType<SkillMenu>(game.Top);
+            Assert.InRange(Member("Savion").StatisticsModifiers.HealthPoints, -30, -20);
+            Assert.InRange(Member("Ashley").StatisticsModifiers.HealthPoints, -30, -20);
+            Assert.Equal(-6, Member("Ashley").StatisticsModifiers.Energy);
+        }
+
+        [Fact]
+        public void EquippingMovesGearBetweenInventoryAndPlayerAndTheModIsTheWearersOwn()
+        {
+            Give(@"Weapons\Rifle", 1);
+            Press(Keys.Escape, Keys.Down, Keys.Down, Keys.Enter, Keys.Enter);
+            Assert.IsType<EquipmentMenu>(game.Top);
+            // Weapon slot, then Rifle below Unequip.
+            Press(Keys.Enter, Keys.Down, Keys.Enter);
+            Player savion = Member("Savion");
+            Assert.Equal("Rifle", savion.GetEquippedWeapon().Name);
+            Assert.Equal(0, Count(@"Weapons\Rifle"));
+            Assert.Equal(1, Count(@"Weapons\Pistol"));
+
+            // Mod screen: Stock (mod 2) adds 5 Armor to Savion, not to Ashley's rifle.
+            float armor = savion.CharacterStatistics.Armor;
+            Press(Keys.Down, Keys.Enter, Keys.Down, Keys.Enter);
+            Assert.Equal(2, savion.GetEquippedWeapon().ActiveMod);
+            Assert.Equal(armor + 5, savion.CharacterStatistics.Armor);
+            Assert.Equal(0, Member("Ashley").GetEquippedWeapon().ActiveMod);
+
+            // Unequip the shield: back to the inventory.
+            Press(Keys.Down, Keys.Enter, Keys.Enter);
+            Assert.Null(savion.GetEquippedArmor(Armor.ArmorSlot.Shield));
+            Assert.Equal(1, Count(@"Shields\Deflector"));
+        }
+
+        [Fact]
+        public void AbilityPointsAreCommittedOnLeavingAndRaiseThePartyStatistics()
+        {
+            float ashleyHealth = Member("Ashley").CharacterStatistics.HealthPoints;
+            Press(Keys.Escape, Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Enter);
+            Assert.IsType<AbilityMenu>(game.Top);
+            // Savion, level 6, has two points: the second entry of Vigor costs both.
+            Press(Keys.Right, Keys.Right, Keys.Enter, Keys.Escape);
+            SkillTier vigor = Member("Savion").CharacterSkillTree.SkillTiers[0];
+            Assert.Equal(new[] { true, true, false, false }, vigor.SkillEntries.Select(e => e.Active));
+            Assert.Equal(ashleyHealth * 1.05f, Member("Ashley").CharacterStatistics.HealthPoints, 3);
+        }
+
+        [Fact]
+        public void CraftingTakesTheIngredientsAndAddsTheItem()
+        {
+            Give(@"Items\CraftingMaterials\Scrap", 3);
+            Press(Keys.Escape, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
+            Assert.IsType<CraftingMenu>(game.Top);
+            // Armor tab, Plating, Yes.
+            Press(Keys.Down, Keys.Down, Keys.Enter, Keys.Enter, Keys.Right, Keys.Enter);
+            Assert.Equal(1, Count(@"Items\CraftingMaterials\Scrap"));
+            Assert.Equal(1, Count(@"Armor\Plating"));
+        }
+
+        [Fact]
+        public void SwappingMembersChangesTheActivePartyAndLeavingRestartsTheLoaders()
+        {
+            Press(Keys.Escape);
+            Press(Enumerable.Repeat(Keys.Down, 6).ToArray());
+            // Savion, then Drake in the swap popup (its highlight starts before the first row).
+            Press(Keys.Enter, Keys.Enter, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
+            Assert.Equal(new[] { "Drake", "Ashley", "Rita" }, Session.Party.ActivePlayers.Select(p => p.Name));
+            Assert.Equal("Savion", Assert.Single(Session.Party.InactivePlayers).Name);
+
+            Press(Keys.Escape, Keys.Escape);
+            Assert.IsType<GameplayScreen>(game.Top);
+            Assert.NotEqual(ThreadState.Unstarted, Session.Preloader[Session.CraftingMenuContent].ThreadState);
+            Assert.NotEqual(ThreadState.Unstarted, Session.Preloader[Session.CombatContent].ThreadState);
+        }
+
+        [Fact]
+        public void ItemsAreUsedOnTheLivingAndRevivesOnTheFallen()
+        {
+            Player rita = Member("Rita");
+            Item stimpack = (Item)Give(@"Items\Stimpack", 1);
+            Item reviver = (Item)Give(@"Items\Reviver", 1);
+            rita.StatisticsModifiers.HealthPoints = -rita.CharacterStatistics.HealthPoints;
+            Assert.False(ItemMenu.UseItemOnPlayer(rita, stimpack));
+            Assert.True(ItemMenu.UseItemOnPlayer(rita, reviver));
+            Assert.Equal(30, rita.CurrentStatistics.HealthPoints);
+            Assert.False(ItemMenu.UseItemOnPlayer(rita, reviver));
+        }
+    }
+}
