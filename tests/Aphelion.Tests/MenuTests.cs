@@ -168,10 +168,12 @@ namespace Aphelion.Tests
             float ashleyHealth = Member("Ashley").CharacterStatistics.HealthPoints;
             Press(Keys.Escape, Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Enter);
             Assert.IsType<AbilityMenu>(game.Top);
-            // Savion, level 6, has two points: the second entry of Vigor costs both.
-            Press(Keys.Right, Keys.Right, Keys.Enter, Keys.Escape);
+            // Savion, level 6, has two points: the second entry of Vigor costs both. Switching to
+            // the next member commits them.
+            Press(Keys.Right, Keys.Right, Keys.Enter, Keys.E);
             SkillTier vigor = Member("Savion").CharacterSkillTree.SkillTiers[0];
             Assert.Equal(new[] { true, true, false, false }, vigor.SkillEntries.Select(e => e.Active));
+            Press(Keys.Escape);
             Assert.Equal(ashleyHealth * 1.05f, Member("Ashley").CharacterStatistics.HealthPoints, 3);
         }
 
