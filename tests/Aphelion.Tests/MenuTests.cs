@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Aphelion;
 using AphelionData;
@@ -14,69 +13,11 @@ namespace Aphelion.Tests
     /// drives its screens with keys, as a player does.
     /// </summary>
     [Collection("Game")]
-    public class MenuTests : IDisposable
+    public class MenuTests : NewGameTests
     {
-        class TitleScreen : MainMenuScreen
-        {
-            public void Choose(int entry)
-            {
-                selectedEntry = entry;
-                OnSelectEntry(entry);
-            }
-        }
-
-        /// <summary>
-        /// Runs the device work the loading threads queue for the game thread.
-        /// </summary>
-        static readonly MethodInfo runQueuedDeviceWork = typeof(Microsoft.Xna.Framework.Game).Assembly
-            .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic);
-
-        readonly GameFixture game;
-
         public MenuTests(GameFixture game)
+            : base(game)
         {
-            this.game = game;
-            game.Clear();
-            TitleScreen title = new TitleScreen();
-            game.ScreenManager.AddScreen(title);
-            title.Choose(0);
-            for (int i = 0; i < 5000 && (LoadingScreen.IsActive || !(game.Top is GameplayScreen)); i++)
-            {
-                Frame(i % 2 == 0 ? Keys.Enter : Keys.None);
-                Thread.Sleep(1);
-            }
-            WaitForLoaders();
-        }
-
-        /// <summary>
-        /// Waits for the session's loading threads, doing the device work they queue.
-        /// </summary>
-        static void WaitForLoaders()
-        {
-            for (int i = 0; i < 5000 && Session.Preloader.Values.Any(t => t.IsAlive); i++)
-            {
-                runQueuedDeviceWork.Invoke(null, null);
-                Thread.Sleep(1);
-            }
-        }
-
-        void Frame(params Keys[] keys)
-        {
-            runQueuedDeviceWork.Invoke(null, null);
-            game.Frame(keys);
-        }
-
-        /// <summary>
-        /// Presses each key in turn, with frames after it for transitions.
-        /// </summary>
-        void Press(params Keys[] keys)
-        {
-            foreach (Keys key in keys)
-            {
-                Frame(key);
-                for (int i = 0; i < 6; i++)
-                    Frame();
-            }
         }
 
         static Gear Give(string name, int count)
@@ -96,12 +37,6 @@ namespace Aphelion.Tests
         static Player Member(string name)
         {
             return Session.Party.AllPlayersFind(p => p.Name == name);
-        }
-
-        public void Dispose()
-        {
-            WaitForLoaders();
-            Session.EndSession();
         }
 
         [Fact]

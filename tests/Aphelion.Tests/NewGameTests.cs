@@ -47,6 +47,7 @@ namespace Aphelion.Tests
             WhileLoading();
             for (int i = 0; i < 50 && !(game.Top is GameplayScreen); i++)
                 Frames(1);
+            WaitForLoaders();
         }
 
         /// <summary>
@@ -80,10 +81,16 @@ namespace Aphelion.Tests
             Frames(1);
         }
 
-        protected void Press(Keys key)
+        /// <summary>
+        /// Presses each key in turn, with frames after it for transitions.
+        /// </summary>
+        protected void Press(params Keys[] keys)
         {
-            Frames(1, key);
-            Frames(2);
+            foreach (Keys key in keys)
+            {
+                Frames(1, key);
+                Frames(6);
+            }
         }
 
         protected static PlayerPosition Leader
@@ -97,15 +104,24 @@ namespace Aphelion.Tests
         }
 
         /// <summary>
-        /// Ends the session once its loading threads are done (they wait for the frames' device work).
+        /// Waits for the session's loading threads, doing the device work they queue for the game
+        /// thread (a menu that waits for them on the game thread would otherwise hang).
         /// </summary>
-        protected void EndSession()
+        protected void WaitForLoaders()
         {
             for (int i = 0; i < 5000 && Session.IsActive && Session.Preloader.Values.Any(t => t.IsAlive); i++)
             {
                 runQueuedDeviceWork.Invoke(null, null);
                 Thread.Sleep(1);
             }
+        }
+
+        /// <summary>
+        /// Ends the session once its loading threads are done (they wait for the frames' device work).
+        /// </summary>
+        protected void EndSession()
+        {
+            WaitForLoaders();
             Session.EndSession();
         }
     }
