@@ -77,6 +77,19 @@ namespace Aphelion.Tests
         }
 
         [Fact]
+        public void ReturnToMainMenuEndsTheSession()
+        {
+            Dialogue dialogue = new Dialogue();
+            dialogue.DialogueList.Add(new DialogueEntry { Text = "end", ReturnToMainMenu = true });
+            dialogue.LoadContent(Session.SessionContent);
+            game.ScreenManager.AddScreen(new CutsceneScreen(dialogue));
+            Frames(2);
+            Press(Keys.Enter);
+            Assert.False(Session.IsActive);
+            Assert.IsType<MainMenuScreen>(Assert.Single(game.ScreenManager.GetScreens()));
+        }
+
+        [Fact]
         public void SpawnOnAnotherMapIsRecordedOnceUnderThatMapsName()
         {
             Dialogue dialogue = new Dialogue();
