@@ -78,7 +78,7 @@ namespace Aphelion
         GamePadState[] currentGamepadState = new GamePadState[4];
 
         KeyboardState previousKeyboardState = new KeyboardState();
-        KeyboardState currentKeyboardState = new KeyboardState();
+        KeyboardState currentKeyboardState = Keyboard.GetState();
 
         MouseState previousMouseState = new MouseState();
         MouseState currentMouseState = new MouseState();

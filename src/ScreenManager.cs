@@ -130,13 +130,14 @@ namespace Aphelion
         #region Update and Draw
         /// <summary>
         /// Updates every screen from the top down. The first active screen gets the input (unless
-        /// a loading screen is current, which then has it); screens below a non-popup are covered.
+        /// a loading screen is current, which then has it); screens below a non-popup, or below a
+        /// current loading screen, are covered.
         /// </summary>
         public override void Update(GameTime gameTime)
         {
             LoadingScreen loadingScreen = LoadingScreen.CurrentLoadingScreen;
             bool otherScreenHasFocus = loadingScreen != null;
-            bool coveredByOtherScreen = false;
+            bool coveredByOtherScreen = loadingScreen != null;
 
             GameScreen[] stack = GetScreens();
             for (int i = stack.Length - 1; i >= 0; i--)
