@@ -29,19 +29,7 @@ namespace AphelionData
 
         private StatisticsValue roll(Func<float, float, float> f)
         {
-            StatisticsValue a = Minimum, b = Maximum, r;
-            r.HealthPoints = f(a.HealthPoints, b.HealthPoints);
-            r.Energy = f(a.Energy, b.Energy);
-            r.Shield = f(a.Shield, b.Shield);
-            r.Strength = f(a.Strength, b.Strength);
-            r.Agility = f(a.Agility, b.Agility);
-            r.Intelligence = f(a.Intelligence, b.Intelligence);
-            r.Crit = f(a.Crit, b.Crit);
-            r.Armor = f(a.Armor, b.Armor);
-            r.Deflectors = f(a.Deflectors, b.Deflectors);
-            r.Evasion = f(a.Evasion, b.Evasion);
-            r.Initiative = f(a.Initiative, b.Initiative);
-            return r;
+            return StatisticsValue.combine(Minimum, Maximum, f);
         }
     }
 }

@@ -43,7 +43,7 @@ namespace AphelionData
             get { return Equals(Zero); }
         }
 
-        private static StatisticsValue combine(StatisticsValue a, StatisticsValue b, Func<float, float, float> f)
+        internal static StatisticsValue combine(StatisticsValue a, StatisticsValue b, Func<float, float, float> f)
         {
             StatisticsValue r;
             r.HealthPoints = f(a.HealthPoints, b.HealthPoints);
