@@ -77,7 +77,7 @@ namespace Aphelion
         /// </summary>
         public static void StartNewCombat(RandomCombat randomCombat)
         {
-            WaitForPreloader();
+            LoadCombatContent();
             int totalWeight = 0;
             foreach (WeightedContentEntry<Monster> entry in randomCombat.Entries)
                 totalWeight += entry.Weight;
@@ -102,7 +102,7 @@ namespace Aphelion
         /// </summary>
         public static void StartNewCombat(MapEntry<FixedCombat> fixedCombatEntry, CutsceneScreen cutsceneScreen)
         {
-            WaitForPreloader();
+            LoadCombatContent();
             fixedCombatEntry.Content.LoadContent(Session.CombatContent);
             List<Monster> chosen = new List<Monster>();
             foreach (ContentEntry<Monster> entry in fixedCombatEntry.Content.Entries)
@@ -112,16 +112,18 @@ namespace Aphelion
         }
 
         /// <summary>
-        /// The combat preloader of the map fills CombatContent; it must be done before the battle
-        /// reads from it.
+        /// The combat preloader of the map fills CombatContent before the battle reads from it. The
+        /// game thread cannot wait for a preloader, which hands it its textures, so a running one is
+        /// stopped and the combat content is loaded here; what it had loaded is already there.
         /// </summary>
-        private static void WaitForPreloader()
+        private static void LoadCombatContent()
         {
             Thread preloader;
             lock (Session.PreloaderLock)
                 Session.Preloader.TryGetValue(Session.CombatContent, out preloader);
             if (preloader != null)
-                preloader.Join();
+                Session.StopPreloader(preloader);
+            Session.loadCombatDelegate();
         }
 
         private static void Start(List<Monster> chosenMonsters, CutsceneScreen screen, bool fixedCombat)

@@ -160,10 +160,9 @@ namespace Aphelion
                         movementEntry.Player.LoadMapContent(Session.SessionContent);
                     }
 
-                    // Any combat preload thread running for the session is waited for before the
+                    // Any combat preload thread running for the session is stopped before the
                     // party changes, because the preloaded combat content would otherwise reflect
-                    // the old party. ThreadStateException is ignored because the thread may
-                    // never have been started, where Join does not apply.
+                    // the old party; combat loads the content of the party it meets.
                     lock (Session.PreloaderLock)
                     {
                         Thread preloadThread = null;
@@ -175,7 +174,7 @@ namespace Aphelion
                         {
                             try
                             {
-                                preloadThread.Join();
+                                Session.StopPreloader(preloadThread);
                             }
                             catch (ThreadStateException)
                             {
@@ -212,7 +211,7 @@ namespace Aphelion
                                 {
                                     try
                                     {
-                                        preloadThread.Join();
+                                        Session.StopPreloader(preloadThread);
                                     }
                                     catch (ThreadStateException)
                                     {
@@ -249,7 +248,7 @@ namespace Aphelion
                             {
                                 try
                                 {
-                                    preloadThread.Join();
+                                    Session.StopPreloader(preloadThread);
                                 }
                                 catch (ThreadStateException)
                                 {

@@ -55,14 +55,14 @@ namespace Aphelion
             // OnCancel, so leaving the menu always ends with both loaders running again.
             if (Session.IsActive)
             {
-                // The lock is held while both threads are looked up and joined, so no other code
-                // can swap in a new thread between the lookup and the join.
+                // The lock is held while both threads are looked up and stopped, so no other code
+                // can swap in a new thread between the lookup and the stop.
                 lock (Session.PreloaderLock)
                 {
                     // Stop Preloader
                     {
                         // A missing key and a null entry are both skipped. Only a thread stored
-                        // under the key is waited for.
+                        // under the key is stopped.
                         Thread t = null;
                         if (Session.Preloader.ContainsKey(Session.CraftingMenuContent))
                         {
@@ -72,9 +72,9 @@ namespace Aphelion
                         {
                             try
                             {
-                                // Joining a thread that has not been started throws
-                                // ThreadStateException, and that case is ignored on purpose.
-                                t.Join();
+                                // Stopping only asks the thread (Session.StopPreloader): the game
+                                // thread never waits for a preloader.
+                                Session.StopPreloader(t);
                             }
                             catch (ThreadStateException)
                             {
@@ -91,7 +91,7 @@ namespace Aphelion
                         {
                             try
                             {
-                                t.Join();
+                                Session.StopPreloader(t);
                             }
                             catch (ThreadStateException)
                             {
@@ -313,8 +313,8 @@ namespace Aphelion
         }
 
         /// <summary>
-        /// Leaving the menu waits for any old crafting and combat loaders, creates new threads for
-        /// both, and then starts both.
+        /// Leaving the menu stops any old crafting and combat loaders, creates new threads for
+        /// both, and then starts both; each new thread waits for the old one it replaces.
         /// </summary>
         protected override void OnCancel()
         {
@@ -332,7 +332,7 @@ namespace Aphelion
                     {
                         try
                         {
-                            t.Join();
+                            Session.StopPreloader(t);
                         }
                         catch (ThreadStateException)
                         {
@@ -340,7 +340,7 @@ namespace Aphelion
                     }
                     // A new thread is created whether or not an old one existed, so the Start
                     // calls below always find a thread under both keys.
-                    t = new Thread(Session.LoadCraftingScreenDelegate.Invoke);
+                    t = Session.NewPreloader(Session.LoadCraftingScreenDelegate, t);
                     Session.Preloader[Session.CraftingMenuContent] = t;
                 }
                 // Stop Preloader
@@ -354,13 +354,13 @@ namespace Aphelion
                     {
                         try
                         {
-                            t.Join();
+                            Session.StopPreloader(t);
                         }
                         catch (ThreadStateException)
                         {
                         }
                     }
-                    t = new Thread(Session.loadCombatDelegate.Invoke);
+                    t = Session.NewPreloader(Session.loadCombatDelegate, t);
                     Session.Preloader[Session.CombatContent] = t;
                 }
                 // Both threads are started only after both have been stored, and the lock is still
@@ -424,8 +424,8 @@ namespace Aphelion
 
         private void CraftingMenuEntrySelected(object sender, EventArgs e)
         {
-            // The crafting preloader is waited for and its key removed, so the crafting menu loads
-            // its own content on this thread. The removal is skipped when Join throws.
+            // The crafting preloader is stopped and its key removed, so the crafting menu loads
+            // its own content on this thread.
             Thread t = null;
             lock (Session.PreloaderLock)
             {
@@ -438,9 +438,9 @@ namespace Aphelion
             {
                 try
                 {
-                    t.Join();
-                    // Join is called outside the lock, and the lock is taken again only to remove
-                    // the entry.
+                    Session.StopPreloader(t);
+                    // The stop is asked outside the lock, and the lock is taken again only to
+                    // remove the entry.
                     lock (Session.PreloaderLock)
                     {
                         Session.Preloader.Remove(Session.CraftingMenuContent);

@@ -82,6 +82,7 @@ namespace Aphelion
                     // Load combat-relevant content for players on the active party.
                     foreach (Player p in Party.ActivePlayers) {
                         p.LoadCombatContent(p.CombatContent);
+                        if (PreloaderStopped) return;
                     }
 
 
@@ -91,11 +92,13 @@ namespace Aphelion
                         // Every random-combat monster takes the session's GameMode level modifier
                         // as its level.
                         entry.Content.CharacterLevel = GameMode.LevelModifier;
+                        if (PreloaderStopped) return;
                     }
                     // Load textures and special content.
                     CombatContent.Load<Xna.Graphics.Texture2D>(Localization.GetLocalizedAssetName(Path.Combine("Textures\\Maps\\Combat", TileEngine.Map.CombatTextureName), CombatContent));
                     foreach (ContentEntry<Gear> item in Party.Inventory)
                         item.Content.LoadCombatContent(PlayerCombatContent);
+                    if (PreloaderStopped) return;
                     CombatContent.Load<Xna.Graphics.Texture2D>(Localization.GetLocalizedAssetName("Textures\\Combat\\CharSelectionRing", CombatContent));
                     CombatContent.Load<Xna.Graphics.Texture2D>(Localization.GetLocalizedAssetName("Textures\\Combat\\TargetSelectionRing", CombatContent));
 
@@ -142,6 +145,48 @@ namespace Aphelion
 
         public static LoadingScreen.VoidDelegate loadPartyContent = () => {
         };
+
+        /// <summary>
+        /// The preloaders asked to stop. A preloader hands its textures to the game thread, so the
+        /// game thread never waits for one: stopping only asks, and the preloader ends at its next
+        /// check of PreloaderStopped, after the asset it is loading. A thread that may wait (a
+        /// loading screen's, or the preloader that replaces it) joins it once it is stopped.
+        /// </summary>
+        private static readonly List<Thread> stoppedPreloaders = new List<Thread>();
+
+        public static void StopPreloader(Thread preloader)
+        {
+            lock (stoppedPreloaders)
+                stoppedPreloaders.Add(preloader);
+        }
+
+        /// <summary>
+        /// Whether the preloader running on this thread has been asked to stop.
+        /// </summary>
+        private static bool PreloaderStopped
+        {
+            get { lock (stoppedPreloaders) return stoppedPreloaders.Contains(Thread.CurrentThread); }
+        }
+
+        /// <summary>
+        /// A preloader thread. It first waits for the stopped preloader it replaces, if any, so two
+        /// never fill one content manager; once stopped, whatever it meets (the session it loads
+        /// for may be gone) ends it quietly.
+        /// </summary>
+        public static Thread NewPreloader(LoadingScreen.VoidDelegate method, Thread replaced)
+        {
+            return new Thread(() => {
+                try {
+                    if (replaced != null)
+                        replaced.Join();
+                    method();
+                } catch (Exception) when (PreloaderStopped) {
+                } finally {
+                    lock (stoppedPreloaders)
+                        stoppedPreloaders.Remove(Thread.CurrentThread);
+                }
+            });
+        }
         #endregion
         #endregion
 
@@ -210,11 +255,12 @@ namespace Aphelion
         /// <param name="displayLoadingScreen">Whether a loading screen should be displayed</param>
         public static void ChangeMap(string contentName, Portal originalPortal, bool teleport, bool displayLoadingScreen)
         {
-            Thread loadCombatThread = new Thread(loadCombatDelegate.Invoke);
-            Thread loadCraftingMenuThread = new Thread(loadCraftingScreenDelegate.Invoke);
+            Thread loadCombatThread = NewPreloader(loadCombatDelegate, null);
+            Thread loadCraftingMenuThread = NewPreloader(loadCraftingScreenDelegate, null);
             LoadingScreen.VoidDelegate loading = () => {
-                // The crafting and combat preloaders are waited for before combatContent is unloaded
-                // below, so no loader thread is still filling a manager while it is emptied.
+                // The crafting and combat preloaders are stopped and waited for (on the loading
+                // screen's thread) before combatContent is unloaded below, so no loader thread is
+                // still filling a manager while it is emptied.
                 // ThreadStateException is swallowed for threads that were never started or have
                 // already stopped.
                 lock (PreloaderLock) {
@@ -222,6 +268,7 @@ namespace Aphelion
                         Thread t = Preloader[CraftingMenuContent];
                         if (t != null) {
                             try {
+                                StopPreloader(t);
                                 t.Join();
                             } catch (ThreadStateException) { }
                         }
@@ -232,6 +279,7 @@ namespace Aphelion
                         Thread t = Preloader[CombatContent];
                         if (t != null) {
                             try {
+                                StopPreloader(t);
                                 t.Join();
                             } catch (ThreadStateException) { }
                         }
@@ -312,6 +360,7 @@ namespace Aphelion
                                 Thread t = Preloader[contents[i]];
                                 if (t != null) {
                                     try {
+                                        StopPreloader(t);
                                         t.Join();
                                         Preloader.Remove(contents[i]);
                                     } catch (ThreadStateException) { }
@@ -391,7 +440,7 @@ namespace Aphelion
                 }
                 lock (PreloaderLock) {
                     // Each preloader is keyed by the manager it fills, which lets the OOM handlers
-                    // and EndSession find and wait for the thread loading into a given manager.
+                    // and EndSession find and stop the thread loading into a given manager.
                     singleton.preloader[CombatContent] = loadCombatThread;
                     loadCombatThread.Start();
                 }
@@ -1307,7 +1356,7 @@ namespace Aphelion
         /// </summary>
         public static void EndSession()
         {
-            // Preloaders are waited for before the managers are unloaded. The gameplay screen is kept
+            // Preloaders are stopped before the managers are unloaded. The gameplay screen is kept
             // in a local and exited last, after the singleton and map are cleared.
             if (singleton != null) {
                 GameplayScreen gameplayScreen = singleton.gameplayScreen;
@@ -1322,7 +1371,7 @@ namespace Aphelion
                 foreach (Thread t in preloaderThreads) {
                     try {
                         if (t != null) {
-                            t.Join();
+                            StopPreloader(t);
                         }
                     } catch (ThreadStateException) { }
                 }

@@ -141,6 +141,20 @@ namespace Aphelion.Tests
         }
 
         [Fact]
+        public void WorldMenuOpensRightAfterAMapChangeWhileTheCombatPreloaderLoads()
+        {
+            Leader.TilePosition = new Microsoft.Xna.Framework.Point(41, 14);
+            Hold(Keys.Right, 8);
+            WhileLoading();
+            Assert.True(Session.Preloader[Session.CombatContent].IsAlive);
+
+            Press(Keys.Escape);
+            Assert.IsType<PauseGameMenu>(game.Top);
+            Press(Keys.Escape);
+            Assert.IsType<GameplayScreen>(game.Top);
+        }
+
+        [Fact]
         public void ItemsAreUsedOnTheLivingAndRevivesOnTheFallen()
         {
             Player rita = Member("Rita");

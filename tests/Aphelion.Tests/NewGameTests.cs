@@ -105,7 +105,7 @@ namespace Aphelion.Tests
 
         /// <summary>
         /// Waits for the session's loading threads, doing the device work they queue for the game
-        /// thread (a menu that waits for them on the game thread would otherwise hang).
+        /// thread, so a test starts with their content loaded.
         /// </summary>
         protected void WaitForLoaders()
         {
