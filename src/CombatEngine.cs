@@ -253,15 +253,11 @@ namespace Aphelion
             }
             if (players.TrueForAll(player => player.IsDeadOrDying))
             {
-                // The session ends and the title screen returns behind a loading screen, so the
-                // map screen stops using the session first.
+                // The session ends behind a loading screen, so the map screen stops using the
+                // session first; the title screen is added on the game thread once it has ended.
                 ScreenManager screenManager = Session.ScreenManager;
                 EndCombat(false);
-                LoadingScreen.Load(screenManager, () =>
-                {
-                    Session.EndSession();
-                    screenManager.AddScreen(new MainMenuScreen());
-                });
+                LoadingScreen.Load(screenManager, Session.EndSession, () => screenManager.AddScreen(new MainMenuScreen()));
                 return;
             }
 

@@ -283,6 +283,11 @@ namespace Aphelion
             // The background cutscene keeps animating even while another screen has focus.
             CutsceneEngine.Update(backgroundCutscene, gameTime);
 
+            // While a loading screen is current the keyboard state follows the keys, so the key
+            // that dismisses it is no press here.
+            if (LoadingScreen.IsActive)
+                currentKeyboardState = Keyboard.GetState();
+
             // Update each nested MenuEntry object.
             for (int i = 0; i < menuEntries.Count; i++)
             {

@@ -100,6 +100,32 @@ namespace Aphelion.Tests
         }
 
         [Fact]
+        public void DefeatEndsOnTheTitleScreenAndTheEnterClosingThePromptStartsNothing()
+        {
+            foreach (Player player in Session.Party.ActivePlayers)
+                player.StatisticsModifiers.HealthPoints = -player.CharacterStatistics.HealthPoints;
+            CombatEngine.StartNewCombat(TileEngine.Map.RandomCombat);
+            // Frames until the loading screen shows its prompt.
+            FieldInfo finished = typeof(LoadingScreen).GetField("loadingFinished", BindingFlags.Instance | BindingFlags.NonPublic);
+            for (int i = 0; i < 500 && !(LoadingScreen.IsActive && (bool)finished.GetValue(LoadingScreen.CurrentLoadingScreen)); i++)
+            {
+                Frames(1);
+                Thread.Sleep(1);
+            }
+            Assert.False(Session.IsActive);
+
+            // The title screen reads the keyboard itself.
+            MethodInfo setKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic);
+            setKeys.Invoke(null, new object[] { new System.Collections.Generic.List<Keys> { Keys.Enter } });
+            Frames(3, Keys.Enter);
+            setKeys.Invoke(null, new object[] { new System.Collections.Generic.List<Keys>() });
+            Frames(3);
+            Assert.False(LoadingScreen.IsActive);
+            Assert.False(Session.IsActive);
+            Assert.IsType<MainMenuScreen>(Assert.Single(game.ScreenManager.GetScreens()));
+        }
+
+        [Fact]
         public void ActionKeyReachesWhatTheLeaderFaces()
         {
             Assert.True(Session.PlayerIsLookingAtObject(Direction.West, new Point(5, 5), new Point(4, 5), 1));
