@@ -75,6 +75,13 @@ namespace Aphelion
             activePlayers = partyData.activePlayers.ConvertAll(RestorePlayer);
             inactivePlayers = partyData.inactivePlayers.ConvertAll(RestorePlayer);
             playersNotInParty = partyData.playersNotInParty.ConvertAll(RestorePlayer);
+            // The party-wide boosts of the members' skill trees, given to every member as
+            // AbilityMenu.OnCancel gives them.
+            StatisticsValue groupIncrease = new StatisticsValue();
+            foreach (Player player in AllPlayers)
+                groupIncrease += player.CharacterSkillTree.StatisticsImprovePercentParty;
+            foreach (Player player in AllPlayers)
+                player.CharacterStatisticsGroupIncreasePercent = groupIncrease;
             foreach (ItemSaveData item in partyData.inventory)
                 AddToInventory(LoadGear(item.ContentName), item.Count);
             PartyCredits = partyData.partyGold;

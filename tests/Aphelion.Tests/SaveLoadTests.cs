@@ -60,6 +60,20 @@ namespace Aphelion.Tests
         }
 
         [Fact]
+        public void PartyWideSkillTreeBoostsAreLoadedWithTheGame()
+        {
+            // Abilities, Savion: the first two Vigor entries, the second boosting everyone's health.
+            Press(Keys.Escape, Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Enter);
+            Press(Keys.Right, Keys.Right, Keys.Enter, Keys.Escape, Keys.Escape);
+            StatisticsValue[] saved = Session.Party.AllPlayers.Select(p => p.CharacterStatistics).ToArray();
+            Assert.NotNull(Session.SaveSession(device, TileEngine.Map.Savepoints[0], "save0.sav"));
+
+            LoadFirstSlot();
+            WhileLoading();
+            Assert.Equal(saved, Session.Party.AllPlayers.Select(p => p.CharacterStatistics));
+        }
+
+        [Fact]
         public void NewGamePlusKeepsThePartyAndDropsKeyItems()
         {
             Item keyItem = new Item { Name = "Badge", AssetName = @"Gear\Items\Badge" };
