@@ -148,16 +148,19 @@ namespace Aphelion
 
         /// <summary>
         /// The preloaders asked to stop. A preloader hands its textures to the game thread, so the
-        /// game thread never waits for one: stopping only asks, and the preloader ends at its next
-        /// check of PreloaderStopped, after the asset it is loading. A thread that may wait (a
-        /// loading screen's, or the preloader that replaces it) joins it once it is stopped.
+        /// game thread never waits for one: stopping only asks. The combat preloader ends at its
+        /// next check of PreloaderStopped, after the part it is loading; the short crafting one
+        /// runs to its end. A thread that may wait (a loading screen's, or the preloader that
+        /// replaces it) joins a preloader once it is stopped.
         /// </summary>
         private static readonly List<Thread> stoppedPreloaders = new List<Thread>();
 
         public static void StopPreloader(Thread preloader)
         {
-            lock (stoppedPreloaders)
+            lock (stoppedPreloaders) {
+                stoppedPreloaders.RemoveAll(t => !t.IsAlive);
                 stoppedPreloaders.Add(preloader);
+            }
         }
 
         /// <summary>
@@ -181,9 +184,6 @@ namespace Aphelion
                         replaced.Join();
                     method();
                 } catch (Exception) when (PreloaderStopped) {
-                } finally {
-                    lock (stoppedPreloaders)
-                        stoppedPreloaders.Remove(Thread.CurrentThread);
                 }
             });
         }
