@@ -511,33 +511,7 @@ namespace Aphelion
         {
             // Changes are applied first, so the party boosts below include what was just bought.
             ApplyChanges();
-
-            //add up the party-wide statistics boosts from every player's skill tree
-            StatisticsValue newStatGroupStatsIncrease = new StatisticsValue();
-            // Both active and inactive members contribute, so benched characters' skill trees
-            // still boost the party.
-            foreach (Player player in Session.Party.ActivePlayers)
-            {
-                newStatGroupStatsIncrease += player.CharacterSkillTree.StatisticsImprovePercentParty;
-            }
-
-            foreach (Player player in Session.Party.InactivePlayers)
-            {
-                newStatGroupStatsIncrease += player.CharacterSkillTree.StatisticsImprovePercentParty;
-            }
-
-            //now apply those extra stats to everyone
-            foreach (Player player in Session.Party.ActivePlayers)
-            {
-                // The total is assigned rather than added, so opening and leaving this menu
-                // repeatedly never stacks boosts.
-                player.CharacterStatisticsGroupIncreasePercent = newStatGroupStatsIncrease;
-            }
-            foreach (Player player in Session.Party.InactivePlayers)
-            {
-                player.CharacterStatisticsGroupIncreasePercent = newStatGroupStatsIncrease;
-            }
-
+            Session.Party.GiveSkillTreeBoosts();
             ExitScreen();
         }
 

@@ -75,19 +75,29 @@ namespace Aphelion
             activePlayers = partyData.activePlayers.ConvertAll(RestorePlayer);
             inactivePlayers = partyData.inactivePlayers.ConvertAll(RestorePlayer);
             playersNotInParty = partyData.playersNotInParty.ConvertAll(RestorePlayer);
-            // The party-wide boosts of the members' skill trees, given to every member as
-            // AbilityMenu.OnCancel gives them.
-            StatisticsValue groupIncrease = new StatisticsValue();
-            foreach (Player player in AllPlayers)
-                groupIncrease += player.CharacterSkillTree.StatisticsImprovePercentParty;
-            foreach (Player player in AllPlayers)
-                player.CharacterStatisticsGroupIncreasePercent = groupIncrease;
+            GiveSkillTreeBoosts();
             foreach (ItemSaveData item in partyData.inventory)
                 AddToInventory(LoadGear(item.ContentName), item.Count);
             PartyCredits = partyData.partyGold;
             BreakValue = partyData.breakValue;
             for (int i = 0; i < partyData.monsterKillNames.Count; i++)
                 monsterKills[partyData.monsterKillNames[i]] = partyData.monsterKillCounts[i];
+        }
+
+        /// <summary>
+        /// Adds up the party-wide statistics boosts of every member's skill tree and gives the
+        /// total to every member (leaving the abilities menu, restoring a saved party). Both
+        /// active and inactive members contribute, so benched characters' skill trees still boost
+        /// the party; the total is assigned rather than added, so doing this again never stacks
+        /// boosts.
+        /// </summary>
+        public void GiveSkillTreeBoosts()
+        {
+            StatisticsValue groupIncrease = new StatisticsValue();
+            foreach (Player player in AllPlayers)
+                groupIncrease += player.CharacterSkillTree.StatisticsImprovePercentParty;
+            foreach (Player player in AllPlayers)
+                player.CharacterStatisticsGroupIncreasePercent = groupIncrease;
         }
 
         /// <summary>
