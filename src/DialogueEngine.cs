@@ -172,13 +172,7 @@ namespace Aphelion
                         }
                         if (preloadThread != null)
                         {
-                            try
-                            {
-                                Session.StopPreloader(preloadThread);
-                            }
-                            catch (ThreadStateException)
-                            {
-                            }
+                            Session.StopPreloader(preloadThread);
                         }
                     }
 
@@ -209,13 +203,7 @@ namespace Aphelion
                                 }
                                 if (preloadThread != null)
                                 {
-                                    try
-                                    {
-                                        Session.StopPreloader(preloadThread);
-                                    }
-                                    catch (ThreadStateException)
-                                    {
-                                    }
+                                    Session.StopPreloader(preloadThread);
                                 }
                             }
 
@@ -246,13 +234,7 @@ namespace Aphelion
                             }
                             if (preloadThread != null)
                             {
-                                try
-                                {
-                                    Session.StopPreloader(preloadThread);
-                                }
-                                catch (ThreadStateException)
-                                {
-                                }
+                                Session.StopPreloader(preloadThread);
                             }
                         }
 

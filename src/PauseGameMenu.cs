@@ -70,15 +70,9 @@ namespace Aphelion
                         }
                         if (t != null)
                         {
-                            try
-                            {
-                                // Stopping only asks the thread (Session.StopPreloader): the game
-                                // thread never waits for a preloader.
-                                Session.StopPreloader(t);
-                            }
-                            catch (ThreadStateException)
-                            {
-                            }
+                            // Stopping only asks the thread (Session.StopPreloader): the game
+                            // thread never waits for a preloader.
+                            Session.StopPreloader(t);
                         }
                     }
                     {
@@ -89,13 +83,7 @@ namespace Aphelion
                         }
                         if (t != null)
                         {
-                            try
-                            {
-                                Session.StopPreloader(t);
-                            }
-                            catch (ThreadStateException)
-                            {
-                            }
+                            Session.StopPreloader(t);
                         }
                     }
                 }
@@ -330,13 +318,7 @@ namespace Aphelion
                     }
                     if (t != null)
                     {
-                        try
-                        {
-                            Session.StopPreloader(t);
-                        }
-                        catch (ThreadStateException)
-                        {
-                        }
+                        Session.StopPreloader(t);
                     }
                     // A new thread is created whether or not an old one existed, so the Start
                     // calls below always find a thread under both keys.
@@ -352,13 +334,7 @@ namespace Aphelion
                     }
                     if (t != null)
                     {
-                        try
-                        {
-                            Session.StopPreloader(t);
-                        }
-                        catch (ThreadStateException)
-                        {
-                        }
+                        Session.StopPreloader(t);
                     }
                     t = Session.NewPreloader(Session.loadCombatDelegate, t);
                     Session.Preloader[Session.CombatContent] = t;
@@ -436,18 +412,12 @@ namespace Aphelion
             }
             if (t != null)
             {
-                try
+                Session.StopPreloader(t);
+                // The stop is asked outside the lock, and the lock is taken again only to
+                // remove the entry.
+                lock (Session.PreloaderLock)
                 {
-                    Session.StopPreloader(t);
-                    // The stop is asked outside the lock, and the lock is taken again only to
-                    // remove the entry.
-                    lock (Session.PreloaderLock)
-                    {
-                        Session.Preloader.Remove(Session.CraftingMenuContent);
-                    }
-                }
-                catch (ThreadStateException)
-                {
+                    Session.Preloader.Remove(Session.CraftingMenuContent);
                 }
             }
             CraftingMenu menu = new CraftingMenu();

@@ -1369,11 +1369,9 @@ namespace Aphelion
                     preloaderThreads = Preloader.Values;
                 }
                 foreach (Thread t in preloaderThreads) {
-                    try {
-                        if (t != null) {
-                            StopPreloader(t);
-                        }
-                    } catch (ThreadStateException) { }
+                    if (t != null) {
+                        StopPreloader(t);
+                    }
                 }
                 if (singleton.combatContent != null) {
                     singleton.combatContent.Unload();
