@@ -283,10 +283,14 @@ namespace Aphelion
             // The background cutscene keeps animating even while another screen has focus.
             CutsceneEngine.Update(backgroundCutscene, gameTime);
 
-            // While a loading screen is current the keyboard state follows the keys, so the key
-            // that dismisses it is no press here.
+            // While a loading screen is current the keyboard and pad states follow the keys and
+            // the pads, so the key or button that dismisses it is no press here.
             if (LoadingScreen.IsActive)
+            {
                 currentKeyboardState = Keyboard.GetState();
+                for (int i = 0; i < currentGamepadState.Length; i++)
+                    currentGamepadState[i] = GamePad.GetState((PlayerIndex)i);
+            }
 
             // Update each nested MenuEntry object.
             for (int i = 0; i < menuEntries.Count; i++)
