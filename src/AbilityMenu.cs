@@ -189,6 +189,7 @@ namespace Aphelion
                 else
                 {
                     SkillPointsSpent[(int)((SkillTierBoxEntry)sender).SkillTierID.X] = 0;
+                    RecalculateAvailableSkillPoints();
                 }
             }
             else

@@ -136,10 +136,10 @@ namespace Aphelion
                 character.CustomWalkingSprite = character.WalkingSprites[this.WalkingSprite];
                 character.CurrentWalkingSprite = character.CustomWalkingSprite;
             }
-            else if (this.MapSprite == -1)
+            else if (this.WalkingSprite == -1)
             {
-                character.CustomMapSprite = character.MapSprite;
-                character.CurrentMapSprite = character.CustomMapSprite;
+                character.CustomWalkingSprite = character.WalkingSprite;
+                character.CurrentWalkingSprite = character.CustomWalkingSprite;
             }
             // With an animation saved, it is reset and its sprites jump to the last frame and hold
             // there. This restores a finished one-shot pose instead of replaying it.

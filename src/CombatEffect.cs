@@ -40,7 +40,7 @@ namespace Aphelion
                 else
                 {
                     // round up, because straight after the snap, the text will be a pixel off if the value is 5.5 or something.
-                    Vector2 textSize = Fonts.DamageFont.MeasureString(text);
+                    Vector2 textSize = Font.MeasureString(text);
                     // Because the origin is half the text size, Position is the text's centre.
                     // Example: a width of 37 gives 18.5, stored as 19.
                     textOrigin = new Vector2((float)Math.Ceiling(textSize.X / 2), (float)Math.Ceiling(textSize.Y / 2));

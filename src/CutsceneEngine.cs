@@ -57,7 +57,7 @@ namespace Aphelion
                         break;
                 }
                 // Converts degrees to radians, e.g. 90 becomes about 1.571. A negative angle gives
-                // a negative remainder, which updateImage never counts down.
+                // a negative remainder, which updateImage counts up to zero.
                 cutscene.RemainingRotation = (float)((cutscene.RotationAngle / 360f) * Math.PI * 2);
             }
             if (cutscene.CurrentState != null)
@@ -414,17 +414,19 @@ namespace Aphelion
             }
             if (cutscene.RotationAngle != 0)
             {
-                if (cutscene.RemainingRotation > 0)
+                if (cutscene.RemainingRotation != 0)
                 {
-                    if (cutscene.RotationSpeed >= cutscene.RemainingRotation)
+                    // The speed's size is taken in the remainder's direction.
+                    float rotationStep = Math.Sign(cutscene.RemainingRotation) * Math.Abs(cutscene.RotationSpeed);
+                    if (Math.Abs(rotationStep) >= Math.Abs(cutscene.RemainingRotation))
                     {
                         image.Rotation += cutscene.RemainingRotation;
                         cutscene.RemainingRotation = 0;
                     }
                     else
                     {
-                        image.Rotation += cutscene.RotationSpeed;
-                        cutscene.RemainingRotation -= cutscene.RotationSpeed;
+                        image.Rotation += rotationStep;
+                        cutscene.RemainingRotation -= rotationStep;
                     }
                 }
             }
@@ -443,9 +445,7 @@ namespace Aphelion
 
         public static void Update(Cutscene c, Vector2 previousCameraMovement, GameTime gameTime)
         {
-            // Milliseconds is only the millisecond component of the TimeSpan, so a frame of one
-            // second or longer loses its whole seconds.
-            double elapsedGameTime = gameTime.ElapsedGameTime.Milliseconds;
+            double elapsedGameTime = gameTime.ElapsedGameTime.TotalMilliseconds;
             CutsceneDelegate updateCutsceneDelegate = delegate(Cutscene cutscene)
             {
                 if (cutscene.RemainingFadeOutTime > 0)
@@ -564,9 +564,10 @@ namespace Aphelion
             // default settings at the end.
             spriteBatch.End();
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
-            // Sorts the shared list by Level. The caller's order is lost because List.Sort
-            // reorders in place and is not stable among equal levels.
-            cutscene.Images.Sort((i1, i2) => { if (i1 == null || i2 == null) return 0; if (i1.Level < i2.Level) return -1; else if (i1.Level == i2.Level) return 0; else return 1; });
+            // Sorts the shared list by Level. List.Sort is not stable, so images of equal level
+            // keep their earlier order by comparing their places before the sort.
+            List<Image> drawOrder = new List<Image>(cutscene.Images);
+            cutscene.Images.Sort((i1, i2) => { if (i1 == null || i2 == null) return 0; if (i1.Level < i2.Level) return -1; else if (i1.Level == i2.Level) return drawOrder.IndexOf(i1).CompareTo(drawOrder.IndexOf(i2)); else return 1; });
             foreach (Image image in cutscene.Images)
             {
                 if (!image.Visible)

@@ -245,7 +245,7 @@ namespace Aphelion
             eventsMenuEntry.TextureSelected = content.Load<Texture2D>(Localization.GetLocalizedAssetName(@"Textures\Menus\Databank_menu\events", content));
 
             // Only inventory items whose name starts with "DataDisc" are considered for any tab.
-            List<ContentEntry<Gear>> datadiscs = Session.Party.InventoryFindAll(delegate(ContentEntry<Gear> entry) { return entry.Content.Name.StartsWith("DataDisc"); });
+            List<ContentEntry<Gear>> datadiscs = Session.Party.InventoryFindAll(delegate(ContentEntry<Gear> entry) { return entry.Content == null || entry.Content.Name.StartsWith("DataDisc"); });
             // Entries with no content are removed before sorting and filtering, because both read
             // Content.Name.
             XboxListHelper<ContentEntry<Gear>>.RemoveAll(datadiscs, delegate(ContentEntry<Gear> datadisc) { return datadisc.Content == null; });

@@ -394,6 +394,7 @@ namespace Aphelion
             changeSortModeEntry.Selected += new EventHandler<EventArgs>(ChangeSortModeSelected);
             changeSortModeEntry.Position = changeSortModeButtonPosition;
             changeSortModeEntry.Text = getSortModeName(sortMode);
+            mouseOnlyComponent.AddToMenuEntries(changeSortModeEntry);
 
             #endregion
 

@@ -370,7 +370,7 @@ namespace Aphelion
                 DrawHealthBar(combatantPlayer, new Vector2(tempposition.X + 342, tempposition.Y + 7));
 
                 //hp value
-                Vector2 tmp = Fonts.EnergyFont.MeasureString(Math.Round(combatantPlayer.Statistics.HealthPoints, 0).ToString());
+                Vector2 tmp = Fonts.HealthFont.MeasureString(Math.Round(combatantPlayer.Statistics.HealthPoints, 0).ToString());
                 spriteBatch.DrawString(Fonts.HealthFont, Math.Round(combatantPlayer.Statistics.HealthPoints, 0).ToString(), new Vector2(tempposition.X - tmp.X + 475, tempposition.Y + 6), Color.White);
 
                 //ep value
@@ -423,9 +423,8 @@ namespace Aphelion
             //variables
             SpriteBatch spriteBatch = screenManager.SpriteBatch;
             // The shield bar is scaled the same way as the health bar, against the maximum Shield
-            // in CharacterStatistics. A character whose max shield is 0 gives an infinite or NaN
-            // scale, and the conversion throws.
-            double s = Convert.ToDouble(shieldBarTexture.Width) / Convert.ToDouble(combatantPlayer.CharacterStatistics.Shield);
+            // in CharacterStatistics. A character whose max shield is 0 has no bar.
+            double s = combatantPlayer.CharacterStatistics.Shield > 0 ? Convert.ToDouble(shieldBarTexture.Width) / Convert.ToDouble(combatantPlayer.CharacterStatistics.Shield) : 0;
 
             //draw shield bar
             spriteBatch.Draw(shieldBarTexture, new Rectangle(Convert.ToInt32(position.X), Convert.ToInt32(position.Y), Convert.ToInt32(s * combatantPlayer.Statistics.Shield), shieldBarTexture.Height), new Rectangle(0, 0, Convert.ToInt32(s * combatantPlayer.Statistics.Shield), shieldBarTexture.Height), Color.White);

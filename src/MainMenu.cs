@@ -350,8 +350,8 @@ namespace Aphelion
             {
                 ExitScreen();
             }
-            // Input stays blocked while the storage selector is pending. GetDevice or the catch
-            // below clears it when no load menu opens.
+            // Input stays blocked while the storage selector is pending. GetDevice, or this method
+            // when no selector starts, clears it when no load menu opens.
             InputBlocked = true;
             if (Gamer.SignedInGamers.Count > 0)
             {
@@ -366,6 +366,10 @@ namespace Aphelion
                         object state = "GetDevice for Player";
                         Guide.BeginShowStorageDeviceSelector(new AsyncCallback(GetDevice), state);
                     }
+                    else
+                    {
+                        InputBlocked = false;
+                    }
                 }
                 catch (Exception)
                 {
@@ -377,6 +381,7 @@ namespace Aphelion
                 // Opens a single sign-in pane that does not require an online profile. A gamer
                 // must be signed in before a storage device can be picked.
                 Guide.ShowSignIn(1, false);
+                InputBlocked = false;
             }
         }
 

@@ -533,6 +533,10 @@ namespace Aphelion
                         object result = "GetDevice for Player";
                         Microsoft.Xna.Framework.Storage.StorageDevice.BeginShowSelector(GetDevice, result);
                     }
+                    else
+                    {
+                        InputBlocked = false;
+                    }
                 }
                 catch (Exception)
                 {
@@ -544,6 +548,7 @@ namespace Aphelion
                 // With no gamer signed in, the sign-in guide is shown for a single pane instead of
                 // the selector.
                 Guide.ShowSignIn(1, false);
+                InputBlocked = false;
             }
         }
 

@@ -261,12 +261,10 @@ namespace Aphelion
         {
             foreach(MenuEntry entry in menuEntries)
             {
-                // The tested region adds the component's full Size to each entry's hover size, so
-                // it reaches well beyond the entry itself.
                 if ((mousePosition.X > Position.X + entry.MouseOverPosition.X) &&
                     (mousePosition.Y > Position.Y + entry.MouseOverPosition.Y) &&
-                    (mousePosition.X < Position.X + entry.MouseOverPosition.X + Size.X + entry.MouseOverSize.X) &&
-                    (mousePosition.Y < Position.Y + entry.MouseOverPosition.Y + Size.Y + entry.MouseOverSize.Y))
+                    (mousePosition.X < Position.X + entry.MouseOverPosition.X + entry.MouseOverSize.X) &&
+                    (mousePosition.Y < Position.Y + entry.MouseOverPosition.Y + entry.MouseOverSize.Y))
                 {
                     return true;
                 }
@@ -350,8 +348,9 @@ namespace Aphelion
             }
             foreach (Action okAction in okActions)
             {
-                // An index of -1 means nothing is highlighted, so the select action is ignored.
-                if (InputManager.IsActionTriggered(okAction) && currentlyHighlightedEntry > -1)
+                // An index of -1, or one past the entries left, means nothing is highlighted, so
+                // the select action is ignored.
+                if (InputManager.IsActionTriggered(okAction) && currentlyHighlightedEntry > -1 && currentlyHighlightedEntry < menuEntries.Count)
                 {
                     AudioManager.PlayCue("MenuSelect");
                     OnSelectEntry(currentlyHighlightedEntry);
@@ -437,6 +436,7 @@ namespace Aphelion
                 // the new entry when the loop reaches its index.
                 if (currentlyHighlightedEntry == i && previouslyHighlightedEntry != currentlyHighlightedEntry)
                 {
+                    previouslyHighlightedEntry = currentlyHighlightedEntry;
                     menuEntries[i].OnHighlightEntry();
                 }
             }

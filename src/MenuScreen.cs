@@ -111,7 +111,7 @@ namespace Aphelion
 
         /// <summary>
         /// An out-of-range pos is ignored. Panels after pos are deactivated. Moving forward
-        /// activates every panel from the current one through pos and re-raises each one's
+        /// activates every present panel from the current one through pos and re-raises each one's
         /// highlight. All locks are cleared, pos is locked only on request, and pos is
         /// re-initialised on every switch.
         /// </summary>
@@ -128,6 +128,8 @@ namespace Aphelion
             {
                 for( int i = this.activeComponent; i <= pos; i++ )
                 {
+                    if( this.menuComponents[i] == null )
+                        continue;
                     if( this.menuComponents[i].HighlightedMenuEntry != null )
                         this.menuComponents[i].HighlightedMenuEntry.OnHighlightEntry( );
                     this.menuComponents[i].Active = true;

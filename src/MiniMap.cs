@@ -652,7 +652,8 @@ namespace Aphelion
 
                 miniMapTexture = minimapRenderTarget;
 
-                // Setup
+                // Setup, releasing the previous map's effect and states
+                if (alphaTestEffect != null) { alphaTestEffect.Dispose(); stencilAlways.Dispose(); stencilKeepIfZero.Dispose(); }
                 alphaTestEffect = new AlphaTestEffect(spriteBatch.GraphicsDevice);
 
                 // Stencil pass used with the circle mask. Depth is disabled so that only the
@@ -672,6 +673,7 @@ namespace Aphelion
                 stencilKeepIfZero.ReferenceStencil = 0;
                 stencilKeepIfZero.DepthBufferEnable = false;
 
+                spriteBatch.Dispose();
                 Session.ScreenManager.GraphicsDevice.SetRenderTarget(null);
             }
         }

@@ -144,13 +144,14 @@ namespace Aphelion
 
         /// <summary>
         /// Restores the clone's ActiveMod from player's weapon so the previewed mod is thrown away.
-        /// This assumes both players still hold a weapon.
+        /// With no weapon there is no preview to restore.
         /// </summary>
         protected override void OnCancel()
         {
             Weapon weapon = clonedPlayer.GetEquippedWeapon();
             Weapon hiddenweapon = player.GetEquippedWeapon();
-            weapon.ActiveMod = hiddenweapon.ActiveMod;
+            if (weapon != null)
+                weapon.ActiveMod = hiddenweapon.ActiveMod;
             base.OnCancel();
         }
 

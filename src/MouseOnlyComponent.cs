@@ -32,10 +32,8 @@ namespace Aphelion
             for (int i = 0; i < menuEntries.Count; i++)
             {
                 MenuEntry entry = menuEntries[i];
-                Vector2 mousePos = InputManager.MouseCursor.MousePosition;
-                // Hit-testing uses the entry's own hover rectangle without adding the component
-                // position, while drawing adds it, so the two agree only when the component sits
-                // at the origin.
+                // Hit-testing is relative to the component, as drawing adds its position.
+                Vector2 mousePos = InputManager.MouseCursor.MousePosition - position;
                 bool mouseOver = mousePos.X > entry.MouseOverPosition.X && mousePos.X < entry.MouseOverPosition.X + entry.MouseOverSize.X && mousePos.Y > entry.MouseOverPosition.Y && mousePos.Y < entry.MouseOverPosition.Y + entry.MouseOverSize.Y;
                 bool isHighlighted = mouseOver && Active;
                 entry.Draw(spriteBatch, position, isHighlighted, gameTime);

@@ -156,12 +156,12 @@ namespace Aphelion
             if (this.WalkingSprite < character.WalkingSprites.Count && this.WalkingSprite >= 0)
             {
                 character.CustomWalkingSprite = character.WalkingSprites[this.WalkingSprite];
-                character.CurrentMapSprite = character.CustomMapSprite;
+                character.CurrentWalkingSprite = character.CustomWalkingSprite;
             }
-            else if (this.MapSprite == -1) // -1 Means use default sprite
+            else if (this.WalkingSprite == -1) // -1 Means use default sprite
             {
-                character.CustomMapSprite = character.MapSprite;
-                character.CurrentMapSprite = character.CustomMapSprite;
+                character.CustomWalkingSprite = character.WalkingSprite;
+                character.CurrentWalkingSprite = character.CustomWalkingSprite;
             }
 
             // Set last animation (expression) to play

@@ -111,9 +111,11 @@ namespace Aphelion
                         this.inactivePlayers.Add(new PlayerSaveData(keptPlayer)); // add them as an inactive player
                 }
 
-                // iterate over all of the players not in the party (since they always exist)
+                // iterate over all of the players not in the party (since they always exist), but
+                // those kept, who are saved in the party above
                 foreach (Player player in party.PlayersNotInParty)
-                    this.playersNotInParty.Add(new PlayerSaveData(player));
+                    if (!playersKeptInParty.Contains(player.Name))
+                        this.playersNotInParty.Add(new PlayerSaveData(player));
 
                 // iterate over the active and inactive players now
                 // if the player is in the activePlayers or the inactivePlayers list and

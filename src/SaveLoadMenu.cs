@@ -130,8 +130,8 @@ namespace Aphelion
 
         /// <summary>
         /// Callback for BeginOpenContainer. Slot i maps to file "save" + i + ".sav" for i from 0 to
-        /// 19; a missing file leaves the slot null, and initialized is set only after every entry
-        /// is added.
+        /// 19; a missing or unreadable file leaves the slot null, and initialized is set only after
+        /// every entry is added.
         /// </summary>
         void openContainer(IAsyncResult result)
         {
@@ -147,9 +147,19 @@ namespace Aphelion
                 {
                     // Read the data from the file.
                     Stream saveFile = container.OpenFile(saveName, FileMode.Open);
-                    XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
-                    existingSavegames[i] = serializer.Deserialize(saveFile) as SaveGameData;
-                    saveFile.Close();
+                    try
+                    {
+                        XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
+                        existingSavegames[i] = serializer.Deserialize(saveFile) as SaveGameData;
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        existingSavegames[i] = null;
+                    }
+                    finally
+                    {
+                        saveFile.Close();
+                    }
                 }
                 else
                 {

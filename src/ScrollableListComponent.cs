@@ -82,6 +82,9 @@ namespace Aphelion
         /// </summary>
         public void RefreshMenuEntries()
         {
+            // A list that shrank keeps its offset and highlight within the entries left.
+            if (listOffsetInternal > Math.Max(0, allMenuEntries.Count - maxEntries))
+                listOffsetInternal = Math.Max(0, allMenuEntries.Count - maxEntries);
             menuEntries.Clear();
             for (int i = 0; i < maxEntries && (i + listOffset) < allMenuEntries.Count; i++)
             {
@@ -93,6 +96,8 @@ namespace Aphelion
                 refreshedEntry.MouseOverPosition = allMenuEntries[i].MouseOverPosition;
                 menuEntries.Add(refreshedEntry);
             }
+            if (menuEntries.Count > 0 && currentlyHighlightedEntry >= menuEntries.Count)
+                currentlyHighlightedEntry = menuEntries.Count - 1;
         }
 
         /// <summary>
@@ -307,7 +312,7 @@ namespace Aphelion
             }
             foreach (Action okAction in okActions)
             {
-                if (InputManager.IsActionTriggered(okAction) && currentlyHighlightedEntry > -1)
+                if (InputManager.IsActionTriggered(okAction) && currentlyHighlightedEntry > -1 && currentlyHighlightedEntry < menuEntries.Count)
                 {
                     AudioManager.PlayCue("MenuSelect");
                     OnSelectEntry(currentlyHighlightedEntry);
@@ -315,9 +320,7 @@ namespace Aphelion
             }
             foreach (Action backAction in backActions)
             {
-                // The loop variable is not used; only the fixed cancel action is checked, once per
-                // back action.
-                if (InputManager.IsActionTriggered(Action.CancelGameMenuSelection))
+                if (InputManager.IsActionTriggered(backAction))
                 {
                     OnCancel();
                 }

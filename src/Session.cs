@@ -1192,6 +1192,8 @@ namespace Aphelion
                     spriteBatch.Draw(CombatEngine.CombatTexture, Xna.Vector2.Zero, Xna.Color.White);
                     spriteBatch.End();
                 }
+                else if (CombatEngine.UnderneathLayer != null)
+                    spriteBatch.End();
                 // With BackToFront, a depth of 1 - y / viewport height draws lower sprites in
                 // front. Example: y 360 in a 720-high viewport gives depth 0.5.
                 spriteBatch.Begin(Graphics.SpriteSortMode.BackToFront, Graphics.BlendState.AlphaBlend);
@@ -1269,9 +1271,10 @@ namespace Aphelion
                 if (door.Content != null) {
                     Xna.Vector2 doorPos = TileEngine.GetScreenPosition(door.MapPosition);
                     doorPos = new Xna.Vector2((float)Math.Round(doorPos.X), (float)Math.Round(doorPos.Y));
-                    door.Content.Sprite.UpdateAnimation(elapsedTime);
-                    if (door.Content.Sprite != null)
+                    if (door.Content.Sprite != null) {
+                        door.Content.Sprite.UpdateAnimation(elapsedTime);
                         door.Content.Sprite.Draw(spriteBatch, doorPos, 1f - (doorPos.Y / TileEngine.Viewport.Height));
+                    }
                 }
             }
 
@@ -1294,9 +1297,11 @@ namespace Aphelion
                 {
                     Xna.Vector2 spPos = TileEngine.GetScreenPosition(sp.Position);
                     spPos = new Xna.Vector2((float)Math.Round(spPos.X), (float)Math.Round(spPos.Y));
-                    sp.Savepoint.Sprite.UpdateAnimation(elapsedTime);
                     if (sp.Savepoint.Sprite != null)
+                    {
+                        sp.Savepoint.Sprite.UpdateAnimation(elapsedTime);
                         sp.Savepoint.Sprite.Draw(spriteBatch, spPos, 1f - (spPos.Y / TileEngine.Viewport.Height));
+                    }
                 }
             }
 
@@ -1422,10 +1427,13 @@ namespace Aphelion
                 storageDevice.BeginOpenContainer(SaveGameContainerName, singleton.openContainer, "container");
 
                 // Blocks until openContainer sets savingFinished on the storage callback. The
-                // finally block resets the flag for the next save.
+                // finally block resets the flag for the next save. A save that failed there
+                // leaves savegame set.
                 while (singleton.savingFinished == false) {
                     Thread.Sleep(0);
                 }
+                if (singleton.savegame != null)
+                    return null;
             } catch (Exception) {
                 return null; 
             } finally {
@@ -1435,22 +1443,31 @@ namespace Aphelion
         }
         /// <summary>
         /// Runs on the storage callback. FileMode.Create overwrites an existing save of the same
-        /// name. savingFinished is set last because it releases the waiting SaveSession.
+        /// name. savingFinished is set last because it releases the waiting SaveSession, also
+        /// when the save fails.
         /// </summary>
         void openContainer(IAsyncResult result) 
         { 
-            container = storageDevice.EndOpenContainer(result); 
-            string filename = this.filename; 
-            // Open or create the file. 
-            Stream writer = container.OpenFile(filename, FileMode.Create); 
-            XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
-            serializer.Serialize(writer, savegame); 
+            Stream writer = null;
+            try {
+                container = storageDevice.EndOpenContainer(result); 
+                string filename = this.filename; 
+                // Open or create the file. 
+                writer = container.OpenFile(filename, FileMode.Create); 
+                XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
+                serializer.Serialize(writer, savegame); 
 
-            writer.Close();
+                writer.Close();
 
-            container.Dispose();
+                container.Dispose();
 
-            savegame = null; this.filename = null;
+                savegame = null; this.filename = null;
+            } catch (Exception) {
+                if (writer != null)
+                    writer.Close();
+                if (container != null)
+                    container.Dispose();
+            }
             savingFinished = true;
         }
         /// <summary>

@@ -727,12 +727,12 @@ namespace Aphelion
                         if (eligibleEquipment is Weapon)
                         {
                             // The current weapon is removed first so the preview replaces it
-                            // rather than stacking with it. ActiveMod is reset to 0 on the shared
-                            // gear object itself, not on a copy, before it is equipped on the
-                            // clone.
+                            // rather than stacking with it. ActiveMod is reset to 0 on a copy,
+                            // so the party's own weapon keeps its mod.
                             player.UnequipWeapon();
-                            (eligibleEquipment as Weapon).ActiveMod = 0;
-                            player.Equip(eligibleEquipment);
+                            Weapon previewWeapon = (Weapon)eligibleEquipment.Clone();
+                            previewWeapon.ActiveMod = 0;
+                            player.Equip(previewWeapon);
                         }
                         else if (eligibleEquipment is Armor)
                         {
@@ -863,8 +863,8 @@ namespace Aphelion
             {
                 // Integer division gives the largest affordable quantity. For example, 1000
                 // credits at a unit price of 300 allows 3. The check above guarantees at least 1.
-                // A unit price that truncates to 0 would make this division throw.
-                int maxBuyingPower = Session.Party.PartyCredits / (int)(store.BuyMultiplier * gear.GoldValue);
+                // A unit price that truncates to 0 sets no limit.
+                int maxBuyingPower = (int)(store.BuyMultiplier * gear.GoldValue) > 0 ? Session.Party.PartyCredits / (int)(store.BuyMultiplier * gear.GoldValue) : int.MaxValue;
                 ScreenManager.AddScreen(new BuyHowManyScreen(gear, store.BuyMultiplier, maxBuyingPower, new EventHandler<EventArgs>(itemSoldOrBought)));
             }
         }

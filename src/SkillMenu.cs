@@ -287,6 +287,10 @@ namespace Aphelion
                 // (quote: "Spells that cannot be cast because the character lacks energy are not selectable at all...") 
                 menuComponents[2] = characterSelectComponent;
             }
+            else
+            {
+                menuComponents[2] = null;
+            }
             UpdateAdjacentTargets(this, EventArgs.Empty);
         }
 
