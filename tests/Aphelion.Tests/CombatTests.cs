@@ -6,6 +6,7 @@ using Aphelion;
 using AphelionData;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -118,6 +119,19 @@ namespace Aphelion.Tests
             RunUntil(() => monster.Statistics.HealthPoints < 100);
             Assert.InRange(monster.Statistics.HealthPoints, 100 - 22.5f, 100 - 18);
             Assert.Equal(100, CombatEngine.Monsters[1].Statistics.HealthPoints);
+        }
+
+        [Fact]
+        public void HudShowsAPlayerWithNoShield()
+        {
+            Session.Hud.LoadContent(Session.MenuContent);
+            Texture2D portrait = new Texture2D(game.Game.GraphicsDevice, 1, 1);
+            Player player = NewPlayer(10);
+            Monster monster = NewMonster(100, 1);
+            player.PortraitTexture = monster.PortraitTexture = portrait;
+            Battle(new CombatantPlayer(player), new CombatantMonster(monster));
+            RunUntil(() => CombatEngine.IsPlayersTurn);
+            Session.Hud.Draw();
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Linq;
 using Aphelion;
 using AphelionData;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -129,6 +130,49 @@ namespace Aphelion.Tests
             Assert.Equal(" Darken Sky Talk Flash Clear", states);
             Assert.True(cutscene.Finished);
             Assert.Same(Session.GameplayScreen, game.Top);
+        }
+
+        [Fact]
+        public void CutsceneImagesKeepTheirOrderAndATurnBackEnds()
+        {
+            // Images of equal level are drawn in the order they are listed.
+            Texture2D pixel = new Texture2D(game.Game.GraphicsDevice, 1, 1);
+            Cutscene layers = new Cutscene { Black = new Image { Sprite = new AnimatingSprite { Texture = pixel } }, White = new Image { Sprite = new AnimatingSprite { Texture = pixel } } };
+            for (int i = 0; i < 40; i++)
+                layers.Images.Add(new Image { Name = "image " + i, Level = i % 2 });
+            Image[] byLevel = layers.Images.OrderBy(image => image.Level).ToArray();
+            game.ScreenManager.SpriteBatch.Begin();
+            CutsceneEngine.Draw(layers, false, game.ScreenManager.SpriteBatch, new GameTime());
+            game.ScreenManager.SpriteBatch.End();
+            Assert.Equal(byLevel, layers.Images);
+
+            // The omen's ring turns back half a turn and the cutscene ends.
+            Cutscene cutscene = TileEngine.Map.Cutscenes.Find(c => c.Name == "TownOmen");
+            Cutscene ring = cutscene.States[1].Cutscenes[1].States[0].Cutscenes[0];
+            ring.RotationAngle = -180;
+            Leader.TilePosition = new Point(9, 12);
+            Hold(Keys.Left, 8);
+            for (int i = 0; i < 400 && game.Top is CutsceneScreen; i++)
+                Frames(1, i % 4 == 0 ? new[] { Keys.Enter } : new Keys[0]);
+            Assert.True(cutscene.Finished);
+            Assert.Equal(-MathHelper.Pi, cutscene.Images.Find(image => image.Name == ring.ImageName).Rotation, 3);
+        }
+
+        [Fact]
+        public void AFreeItemIsTakenWithNoCredits()
+        {
+            Store store = new Store { BuyMultiplier = 0, SellMultiplier = 0.5f };
+            store.GearContentNames.Add(@"Items\Medkit");
+            store.LoadContent(Session.SessionContent);
+            Session.Party.PartyCredits = 0;
+            Session.EncounterStore(new MapEntry<Store> { Content = store });
+            Frames(2);
+
+            Press(Keys.Enter);
+            Press(Keys.Enter);
+            Assert.IsType<BuyHowManyScreen>(game.Top);
+            Press(Keys.Enter);
+            Assert.Equal(1, MedkitCount);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Aphelion;
 using AphelionData;
@@ -72,6 +73,18 @@ namespace Aphelion.Tests
         }
 
         [Fact]
+        public void ASkillTheUserCannotAffordOffersNoTargets()
+        {
+            Member("Ashley").Skills.Add(new Skill { Name = "Revive", EnergyCost = 100, IsUsableFromMenu = true });
+            // Ashley's Mend, then Revive below it.
+            Press(Keys.Escape, Keys.Down, Keys.Enter, Keys.Right, Keys.Enter, Keys.Down);
+            Assert.IsType<SkillMenu>(game.Top);
+            MenuComponent[] components = (MenuComponent[])typeof(MultiMenu).GetField("menuComponents", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.Top);
+            Assert.Equal("Revive", components[1].HighlightedMenuEntry.Text);
+            Assert.Null(components[2]);
+        }
+
+        [Fact]
         public void EquippingMovesGearBetweenInventoryAndPlayerAndTheModIsTheWearersOwn()
         {
             Give(@"Weapons\Rifle", 1);
@@ -110,6 +123,20 @@ namespace Aphelion.Tests
             Assert.Equal(new[] { true, true, false, false }, vigor.SkillEntries.Select(e => e.Active));
             Press(Keys.Escape);
             Assert.Equal(ashleyHealth * 1.05f, Member("Ashley").CharacterStatistics.HealthPoints, 3);
+        }
+
+        [Fact]
+        public void ChoosingAnActiveAbilityGivesBackItsTiersReservedPoints()
+        {
+            // Level 9 gives three points, one of them spent on Vigor's first entry.
+            Member("Savion").CharacterLevel = 9;
+            Member("Savion").CharacterSkillTree.SkillTiers[0].SkillEntries[0].Active = true;
+            Press(Keys.Escape, Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Enter);
+            FieldInfo available = typeof(AbilityMenu).GetField("SkillPointsAvailable", BindingFlags.NonPublic | BindingFlags.Instance);
+            Press(Keys.Right, Keys.Right, Keys.Enter);
+            Assert.Equal(1, available.GetValue(game.Top));
+            Press(Keys.Left, Keys.Enter);
+            Assert.Equal(2, available.GetValue(game.Top));
         }
 
         [Fact]

@@ -47,6 +47,8 @@ namespace Aphelion.Tests
             Leader.TilePosition = new Point(15, 16);
             Hold(Keys.Left, 1);
             Assert.NotNull(Session.SaveSession(device, TileEngine.Map.Savepoints[0], "save0.sav"));
+            // A damaged save in another slot leaves that slot empty.
+            File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("APHELION_SAVE_DIR"), Session.SaveGameContainerName, "save1.sav"), "damaged");
 
             LoadFirstSlot();
             WhileLoading();
@@ -74,6 +76,30 @@ namespace Aphelion.Tests
         }
 
         [Fact]
+        public void SavedSpritesBecomeTheCharactersSprites()
+        {
+            PlayerPosition position = new PlayerPosition();
+            foreach (int saved in new[] { 0, -1 })
+            {
+                Character[] characters = new Character[3];
+                for (int i = 0; i < 3; i++)
+                {
+                    characters[i] = new Character { WalkingSprite = new AnimatingSprite(), WalkingSprites = { new AnimatingSprite() } };
+                    characters[i].CurrentWalkingSprite = characters[i].CustomWalkingSprite = saved == 0 ? characters[i].WalkingSprite : characters[i].WalkingSprites[0];
+                }
+                new PlayerPositionSaveData(position, saved, saved, null).ToPlayerPosition(null, characters[0]);
+                new NpcPlayerPositionSaveData(position, @"Maps\Town", saved, saved, null).ToPlayerPosition(null, characters[1]);
+                new ExtendedPlayerPositionSaveData(position, saved, saved, null).ToPlayerPosition(null, characters[2]);
+                foreach (Character character in characters)
+                {
+                    AnimatingSprite expected = saved == 0 ? character.WalkingSprites[0] : character.WalkingSprite;
+                    Assert.Same(expected, character.CustomWalkingSprite);
+                    Assert.Same(expected, character.CurrentWalkingSprite);
+                }
+            }
+        }
+
+        [Fact]
         public void NewGamePlusKeepsThePartyAndDropsKeyItems()
         {
             Item keyItem = new Item { Name = "Badge", AssetName = @"Gear\Items\Badge" };
@@ -81,8 +107,13 @@ namespace Aphelion.Tests
             Session.Party.ActivePlayers[0].CharacterLevel = 7;
             SavepointEntry savepoint = TileEngine.Map.Savepoints[0];
             savepoint.Savepoint.NewGamePlus = true;
+            // Rita, a starting member, has left the party: she is kept, once.
+            Player rita = Session.Party.ActivePlayers[2];
+            Session.Party.ActivePlayers.Remove(rita);
+            Session.Party.PlayersNotInParty.Add(rita);
 
             SaveGameData save = Session.SaveSession(device, savepoint, "save0.sav");
+            Assert.Single(save.Party.activePlayers.Concat(save.Party.inactivePlayers).Concat(save.Party.playersNotInParty), p => p.assetName.EndsWith("Rita"));
             Assert.True(save.NewGame);
             Assert.Equal(1, save.TimesGameFinished);
             Assert.Equal(7, save.Party.activePlayers[0].characterLevel);

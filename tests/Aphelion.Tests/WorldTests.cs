@@ -28,6 +28,11 @@ namespace Aphelion.Tests
             Assert.Same(Session.Party.ActivePlayers[0], Leader.Character);
             Assert.Equal(new Point(10, 14), Leader.TilePosition);
             Assert.Contains(Leader, TileEngine.Map.NpcPositions);
+
+            // A door and a savepoint with no sprite show nothing.
+            TileEngine.Map.DoorEntries[0].Content.Sprite = null;
+            TileEngine.Map.Savepoints[0].Savepoint.Sprite = null;
+            Frames(2);
         }
 
         [Fact]
