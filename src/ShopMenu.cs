@@ -859,12 +859,13 @@ namespace Aphelion
             Gear gear = storeGearList[menuComponents[ITEM_LIST_COMPONENT].HighlightedEntryPosition];
             // Unit price is the gold value scaled by the store's buy multiplier and truncated
             // toward zero, matching the price shown in the list. For example, 150 × 1.5 = 225.
-            if (Session.Party.PartyCredits >= (int)(store.BuyMultiplier * gear.GoldValue))
+            int unitPrice = (int)(store.BuyMultiplier * gear.GoldValue);
+            if (Session.Party.PartyCredits >= unitPrice)
             {
                 // Integer division gives the largest affordable quantity. For example, 1000
                 // credits at a unit price of 300 allows 3. The check above guarantees at least 1.
                 // A unit price that truncates to 0 sets no limit.
-                int maxBuyingPower = (int)(store.BuyMultiplier * gear.GoldValue) > 0 ? Session.Party.PartyCredits / (int)(store.BuyMultiplier * gear.GoldValue) : int.MaxValue;
+                int maxBuyingPower = unitPrice > 0 ? Session.Party.PartyCredits / unitPrice : int.MaxValue;
                 ScreenManager.AddScreen(new BuyHowManyScreen(gear, store.BuyMultiplier, maxBuyingPower, new EventHandler<EventArgs>(itemSoldOrBought)));
             }
         }

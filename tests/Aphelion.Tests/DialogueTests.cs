@@ -39,6 +39,24 @@ namespace Aphelion.Tests
             get { ContentEntry<Gear> e = Session.Party.InventoryFind(g => g.Content.Name == "Medkit"); return e == null ? 0 : e.Count; }
         }
 
+        /// <summary>
+        /// Opens a store selling medkits at this buy multiplier, with these credits, and its
+        /// how-many prompt for the first item of the buy list.
+        /// </summary>
+        void BuyMedkits(float buyMultiplier, int credits)
+        {
+            Store store = new Store { BuyMultiplier = buyMultiplier, SellMultiplier = 0.5f };
+            store.GearContentNames.Add(@"Items\Medkit");
+            store.LoadContent(Session.SessionContent);
+            Session.Party.PartyCredits = credits;
+            Session.EncounterStore(new MapEntry<Store> { Content = store });
+            Frames(2);
+
+            Press(Keys.Enter);
+            Press(Keys.Enter);
+            Assert.IsType<BuyHowManyScreen>(game.Top);
+        }
+
         [Fact]
         public void DialogueGivesAndTakesItemsAndChangesTheParty()
         {
@@ -161,16 +179,7 @@ namespace Aphelion.Tests
         [Fact]
         public void AFreeItemIsTakenWithNoCredits()
         {
-            Store store = new Store { BuyMultiplier = 0, SellMultiplier = 0.5f };
-            store.GearContentNames.Add(@"Items\Medkit");
-            store.LoadContent(Session.SessionContent);
-            Session.Party.PartyCredits = 0;
-            Session.EncounterStore(new MapEntry<Store> { Content = store });
-            Frames(2);
-
-            Press(Keys.Enter);
-            Press(Keys.Enter);
-            Assert.IsType<BuyHowManyScreen>(game.Top);
+            BuyMedkits(0, 0);
             Press(Keys.Enter);
             Assert.Equal(1, MedkitCount);
         }
@@ -178,16 +187,7 @@ namespace Aphelion.Tests
         [Fact]
         public void PurchaseAndSaleChangeCreditsAndInventoryByTheListedPrices()
         {
-            Store store = new Store { BuyMultiplier = 1.02f, SellMultiplier = 0.5f };
-            store.GearContentNames.Add(@"Items\Medkit");
-            store.LoadContent(Session.SessionContent);
-            Session.Party.PartyCredits = 80;
-            Session.EncounterStore(new MapEntry<Store> { Content = store });
-            Frames(2);
-
-            Press(Keys.Enter);
-            Press(Keys.Enter);
-            Assert.IsType<BuyHowManyScreen>(game.Top);
+            BuyMedkits(1.02f, 80);
             Press(Keys.Up);
             Press(Keys.Up);
             Press(Keys.Enter);
