@@ -80,10 +80,9 @@ namespace Aphelion
         public void UpdateDirectionFromString(string directionString)
         {
             // A null or unrecognised name, including any other casing, leaves Direction unchanged.
-            string n = directionString;
-            if (n != null)
+            if (directionString != null)
             {
-                switch (n)
+                switch (directionString)
                 {
                     case "North":
                         this.Direction = Direction.North;
