@@ -105,7 +105,7 @@ namespace Aphelion
                     // The first three kept players become active and any more go to reserve, in
                     // the order of playersKeptInParty; for example, five names give three active
                     // and two inactive.
-                    if (this.activePlayers.Count < 3)
+                    if (this.activePlayers.Count < Party.MaxActiveMembers)
                         this.activePlayers.Add(new PlayerSaveData(keptPlayer)); // add them as an active player
                     else
                         this.inactivePlayers.Add(new PlayerSaveData(keptPlayer)); // add them as an inactive player
