@@ -155,8 +155,7 @@ namespace Aphelion
                     (entry.Content.GoldValue == 0 && entry.Content is CraftingMaterial) || // Keep crafting materials
                     entry.Content.GoldValue > 0) // Keep non-key items (assuming the content has a Gold Value greater than 0, assume it's not a key item)
                 {
-                    ItemSaveData saveData = new ItemSaveData(entry.ContentName, entry.Count);
-                    this.inventory.Add(saveData);
+                    this.inventory.Add(new ItemSaveData(entry.ContentName, entry.Count));
                 }
             }
 
