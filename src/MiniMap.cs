@@ -313,12 +313,12 @@ namespace Aphelion
             if (miniMapRange.X > TileEngine.Map.MapDimensions.X)
             {
                 miniMapRange.X = TileEngine.Map.MapDimensions.X;
-                miniMapRange.Y = (int)Math.Round((float)(TileEngine.Map.MapDimensions.X / widthHeightRatio));
+                miniMapRange.Y = (int)Math.Round(TileEngine.Map.MapDimensions.X / widthHeightRatio);
             }
             if (miniMapRange.Y > TileEngine.Map.MapDimensions.Y)
             {
                 miniMapRange.Y = TileEngine.Map.MapDimensions.Y;
-                miniMapRange.X = (int)Math.Round((float)((float)TileEngine.Map.MapDimensions.Y * widthHeightRatio));
+                miniMapRange.X = (int)Math.Round((float)TileEngine.Map.MapDimensions.Y * widthHeightRatio);
             }
         }
 
@@ -490,7 +490,7 @@ namespace Aphelion
             Viewport viewport = screenManager.GraphicsDevice.Viewport;
             // The on-screen size is square and taken from the viewport width for both sides. For
             // example, 1280 / 5.25 gives about 243.8.
-            miniMapScreenSize = new Vector2((float)((float)viewport.Width / 5.25f), (float)((float)screenManager.GraphicsDevice.Viewport.Width / 5.25f));
+            miniMapScreenSize = new Vector2((float)viewport.Width / 5.25f, (float)screenManager.GraphicsDevice.Viewport.Width / 5.25f);
 
             SetUpTextures();
 
@@ -701,7 +701,7 @@ namespace Aphelion
             }
             SpriteBatch sb = Session.ScreenManager.SpriteBatch;
             sb.Begin();
-            sb.Draw((Texture2D)miniMapRenderTarget, destinationRectangle, new Color(1f, 1f, 1f, 0.7f));
+            sb.Draw(miniMapRenderTarget, destinationRectangle, new Color(1f, 1f, 1f, 0.7f));
             sb.Draw(frameTexture, destinationRectangle, new Color(1f, 1f, 1f, 0.7f));
             sb.End();
         }
