@@ -773,7 +773,7 @@ namespace Aphelion
                                 sourceSize, sourceSize, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.DiscardContents);
             }
             // Render minimap to render target.
-            Matrix view = Matrix.CreateOrthographicOffCenter(0, sourceSize, sourceSize, 0, 0, 1);
+            Matrix projection = Matrix.CreateOrthographicOffCenter(0, sourceSize, sourceSize, 0, 0, 1);
 
             alphaTestEffect.VertexColorEnabled = true;
             alphaTestEffect.DiffuseColor = Color.White.ToVector3();
@@ -783,7 +783,7 @@ namespace Aphelion
             alphaTestEffect.ReferenceAlpha = 0;
             alphaTestEffect.World = Matrix.Identity;
             alphaTestEffect.View = Matrix.Identity;
-            alphaTestEffect.Projection = view;
+            alphaTestEffect.Projection = projection;
 
             spriteBatch.GraphicsDevice.SetRenderTarget(miniMapRenderTarget);
 
