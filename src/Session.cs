@@ -606,9 +606,9 @@ namespace Aphelion
                 EncounterPortal(p);
                 return true;
             }
-            foreach (MapEntry<Door> d2 in TileEngine.Map.DoorEntries) {
-                if (d2.Content != null && d2.Content.IsOpen && d2.Content.DoorShouldClose(d2, mapPosition)) {
-                    d2.Content.CloseDoor();
+            foreach (MapEntry<Door> door in TileEngine.Map.DoorEntries) {
+                if (door.Content != null && door.Content.IsOpen && door.Content.DoorShouldClose(door, mapPosition)) {
+                    door.Content.CloseDoor();
                 }
             }
             return false;
@@ -700,10 +700,10 @@ namespace Aphelion
                 EncounterDoor(d);
                 return true;
             }
-            PlayerPosition w = TileEngine.Map.NpcPositions.Find(npcPos => npcPos.Npc != null && ObjectWithinReach(2.5f, direction, mapPosition, npcPos.TilePosition));
-            if (w != null)
+            PlayerPosition npcPosition = TileEngine.Map.NpcPositions.Find(npcPos => npcPos.Npc != null && ObjectWithinReach(2.5f, direction, mapPosition, npcPos.TilePosition));
+            if (npcPosition != null)
             {
-                EncounterNpc(w.Npc);
+                EncounterNpc(npcPosition.Npc);
                 return true;
             }
             
