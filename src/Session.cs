@@ -873,8 +873,7 @@ namespace Aphelion
                     entry => entry.ContentName == mapEntry.ContentName && entry.MapPosition == mapEntry.MapPosition
                 );
                 if (removedCount > 0) {
-                    RemovedMapChestSaveData data = new RemovedMapChestSaveData(TileEngine.Map.AssetName, mapEntry.MapPosition, mapEntry.ContentName);
-                    singleton.removedMapChests.Add(data);
+                    singleton.removedMapChests.Add(new RemovedMapChestSaveData(TileEngine.Map.AssetName, mapEntry.MapPosition, mapEntry.ContentName));
                 }
             }
         }
@@ -896,8 +895,7 @@ namespace Aphelion
                     entry => entry.ContentName == mapEntry.ContentName && entry.MapPosition == mapEntry.MapPosition
                 );
                 if (removedCount > 0) {
-                    RemovedMapAssetSaveData data = new RemovedMapAssetSaveData(TileEngine.Map.AssetName, mapEntry.ContentName);
-                    singleton.removedNpcs.Add(data);
+                    singleton.removedNpcs.Add(new RemovedMapAssetSaveData(TileEngine.Map.AssetName, mapEntry.ContentName));
                 }
             }
         }
@@ -914,8 +912,7 @@ namespace Aphelion
                     dEvent => dEvent.DialogueName == dialogue.DialogueName && dEvent.Position == dialogue.Position
                 );
                 if (removedCount > 0) {
-                    RemovedMapAssetSaveData data = new RemovedMapAssetSaveData(TileEngine.Map.AssetName, dialogue.DialogueName);
-                    singleton.removedDialogueEvents.Add(data);
+                    singleton.removedDialogueEvents.Add(new RemovedMapAssetSaveData(TileEngine.Map.AssetName, dialogue.DialogueName));
                 }
             }
         }
@@ -928,8 +925,7 @@ namespace Aphelion
                     cEvent => cEvent.CutsceneName == cutscene.CutsceneName && cEvent.Position == cutscene.Position
                 );
                 if (removedCount > 0) {
-                    RemovedMapAssetSaveData data = new RemovedMapAssetSaveData(TileEngine.Map.AssetName, cutscene.CutsceneName);
-                    singleton.removedCutsceneEvents.Add(data);
+                    singleton.removedCutsceneEvents.Add(new RemovedMapAssetSaveData(TileEngine.Map.AssetName, cutscene.CutsceneName));
                 }
             }
         }
@@ -973,9 +969,8 @@ namespace Aphelion
                     int mapSpriteIdx = npc.Character.MapSprites.IndexOf(npc.Character.CustomMapSprite);
                     int walkingSpriteIdx = npc.Character.WalkingSprites.IndexOf(npc.Character.CustomWalkingSprite);
 
-                    NpcPlayerPositionSaveData data = new NpcPlayerPositionSaveData(npc, map.AssetName, nextEventPos, concurrentEventsEnabled, nextEventPosOnClick, 
-                        mapSpriteIdx, walkingSpriteIdx, npc.Character.HoldLastFrame ? npc.Character.CurrentAnimationName : null);
-                    singleton.previousNpcPositions.Add(data);
+                    singleton.previousNpcPositions.Add(new NpcPlayerPositionSaveData(npc, map.AssetName, nextEventPos, concurrentEventsEnabled, nextEventPosOnClick, 
+                        mapSpriteIdx, walkingSpriteIdx, npc.Character.HoldLastFrame ? npc.Character.CurrentAnimationName : null));
                 }
             }
         }
@@ -1413,12 +1408,11 @@ namespace Aphelion
             // Stores the current map's NPC positions first, so they are in the save even though no
             // map change has happened.
             singleton.StoreNpcPositions(TileEngine.Map);
-            bool NG = spEntry.Savepoint.NewGamePlus;
             SaveGameData data = new SaveGameData(Party, singleton.removedMapChests, singleton.removedNpcs,
                 singleton.removedDialogueEvents, singleton.removedCutsceneEvents, singleton.previousNpcPositions,
                 singleton.mapsAlreadyEntered, (int)singleton.timePlayed.TotalHours, singleton.timePlayed.Minutes,
                 singleton.timePlayed.Seconds, singleton.timesGameFinished, TileEngine.Map.AssetName,
-                TileEngine.PartyLeaderPosition, spEntry.Description, NG, GameMode
+                TileEngine.PartyLeaderPosition, spEntry.Description, spEntry.Savepoint.NewGamePlus, GameMode
             );
             singleton.savegame = data;
             singleton.filename = filename;
@@ -1451,9 +1445,8 @@ namespace Aphelion
             Stream writer = null;
             try {
                 container = storageDevice.EndOpenContainer(result); 
-                string filename = this.filename; 
                 // Open or create the file. 
-                writer = container.OpenFile(filename, FileMode.Create); 
+                writer = container.OpenFile(this.filename, FileMode.Create); 
                 XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
                 serializer.Serialize(writer, savegame); 
 
