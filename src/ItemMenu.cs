@@ -912,7 +912,7 @@ namespace Aphelion
                 position = miniCharacter1CursorPosition;
                 // Cursors are placed by party index, one mini-character height per index, starting
                 // from the first row.
-                position += new Vector2(0, i * (float)miniCharacterOffset.Y);
+                position += new Vector2(0, i * miniCharacterOffset.Y);
                 spriteBatch.Draw(cursorTexture, position, Color.White);
             }
 

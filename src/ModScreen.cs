@@ -55,7 +55,7 @@ namespace Aphelion
             // Swap the clone's weapon for a fresh copy so setting ActiveMod on it leaves player's
             // weapon untouched.
             clonedPlayer.UnequipWeapon();
-            clonedPlayer.Equip((Weapon)weapon.Clone() as Weapon);
+            clonedPlayer.Equip((Weapon)weapon.Clone());
 
             // Entries exist only for mods that are present, so entry index does not match mod
             // number; the mod is later found by comparing entry text with mod names.

@@ -209,12 +209,12 @@ namespace Aphelion
         /// <summary>
         /// Bounds the width of item descriptions displayed in the shop menu.
         /// </summary>
-        static readonly int descriptionWidth = (int) 601;
+        static readonly int descriptionWidth = 601;
 
         /// <summary>
         /// Bounds the height of item descriptions displayed in the shop menu.
         /// </summary>
-        static readonly int descriptionHeight = (int) 80;
+        static readonly int descriptionHeight = 80;
 
         /// <summary>
         /// Indicates the text preceding the number of owned items.
