@@ -574,11 +574,11 @@ namespace Aphelion
                 ContentEntry<Gear> playerGearContent = Session.Party.InventoryFind(gearEntry => gearEntry.Content != null && gearEntry.Content.Name == entry.Text);
                 // Owned count comes from the first inventory entry whose content has the same
                 // name. It is 0 when none is found.
-                int playerIsEquipped = (playerGearContent == null) ? 0 : playerGearContent.Count;
+                int ownedCount = (playerGearContent == null) ? 0 : playerGearContent.Count;
 
                 // The gold entry field is going to be changed based on the store's multiplier for the amount displayed next to the gear.
                 entry.AdditionalInfo.Add(((int)(storeGearList[i].GoldValue * store.BuyMultiplier)).ToString());
-                entry.AdditionalInfo.Add(playerIsEquipped.ToString());
+                entry.AdditionalInfo.Add(ownedCount.ToString());
                 entry.Description = storeGearList[i].Description;
                 // Entries are stacked one font line apart. For example, entry 3 is placed at 3 ×
                 // LineSpacing.
