@@ -56,7 +56,7 @@ namespace Aphelion
         /// <summary>
         /// The texture of a single frame displaying the stats of a party member after potentially equipping the currently highlighted piece of gear.
         /// </summary>
-        Texture2D stats;
+        Texture2D statsFrame;
 
         /// <summary>
         /// The texture displaying the default sort mode as active.
@@ -629,7 +629,7 @@ namespace Aphelion
             buyTexture = menuContent.Load<Texture2D>(Localization.GetLocalizedAssetName(@"Textures\Menus\shop_menu\shop_buy", menuContent));
             sellTexture = menuContent.Load<Texture2D>(Localization.GetLocalizedAssetName(@"Textures\Menus\shop_menu\shop_sell", menuContent));
             canEquipFrame = menuContent.Load<Texture2D>(Localization.GetLocalizedAssetName(@"Textures\Menus\shop_menu\shop_can_equip", menuContent));
-            stats = menuContent.Load<Texture2D>(Localization.GetLocalizedAssetName(@"Textures\Menus\shop_menu\shop_stats", menuContent));
+            statsFrame = menuContent.Load<Texture2D>(Localization.GetLocalizedAssetName(@"Textures\Menus\shop_menu\shop_stats", menuContent));
             sortDefaultActive = menuContent.Load<Texture2D>(Localization.GetLocalizedAssetName(@"Textures\Menus\sort_auto_active", menuContent));
             sortAbcActive = menuContent.Load<Texture2D>(Localization.GetLocalizedAssetName(@"Textures\Menus\sort_abc_active", menuContent));
             sortValueActive = menuContent.Load<Texture2D>(Localization.GetLocalizedAssetName(@"Textures\Menus\sort_value_active", menuContent));
@@ -1046,7 +1046,7 @@ namespace Aphelion
                 spriteBatch.Draw(origPlayer.MenuPortraitTexture, framePosition + frameToPortraitOffset, Color.White);
 
                 // Draw the stat frame texture
-                spriteBatch.Draw(stats, framePosition + frameToStatsOffset, Color.White);
+                spriteBatch.Draw(statsFrame, framePosition + frameToStatsOffset, Color.White);
 
                 // Draw the eligible frame if the highlighted gear can be equipped by this character
                 if (clonedPlayersCanEquip[i])
