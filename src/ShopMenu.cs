@@ -143,12 +143,12 @@ namespace Aphelion
         /// <summary>
         /// A list of all copies of the original player objects so stats can be calculated without influencing the original player objects.
         /// </summary>
-        List<Player> clonedPlayers = new List<Player>(5);
+        List<Player> clonedPlayers = new List<Player>(Party.MaxMembers);
 
         /// <summary>
         /// An array determining whether the associated party member (by index) can use the currently highlighted piece of gear.
         /// </summary>
-        bool[] clonedPlayersCanEquip = new bool[5];
+        bool[] clonedPlayersCanEquip = new bool[Party.MaxMembers];
 
         /// <summary>
         /// The menu entry for the Buy option at the top left of the shop interface.
