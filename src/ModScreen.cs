@@ -149,9 +149,9 @@ namespace Aphelion
         protected override void OnCancel()
         {
             Weapon weapon = clonedPlayer.GetEquippedWeapon();
-            Weapon hiddenweapon = player.GetEquippedWeapon();
+            Weapon playerWeapon = player.GetEquippedWeapon();
             if (weapon != null)
-                weapon.ActiveMod = hiddenweapon.ActiveMod;
+                weapon.ActiveMod = playerWeapon.ActiveMod;
             base.OnCancel();
         }
 
