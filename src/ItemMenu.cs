@@ -884,7 +884,7 @@ namespace Aphelion
                         menuComponents[1].Position + entry.Position + new Vector2(520 - Fonts.DescriptionFont.MeasureString(entry.ShortDescription).X, 0), Color.White);
             }
 
-            int c = 0;
+            int drawnMembers = 0;
             Vector2 position;
             //party members that are fighting first
             position = miniCharacter1Position;
@@ -892,18 +892,18 @@ namespace Aphelion
             {
                 DrawCharacterInfo(position, player);
                 position += miniCharacterOffset;
-                c++;
+                drawnMembers++;
             }
 
             //inactive members last
             foreach (Player player in Session.Party.InactivePlayers)
             {
-                if (c >= Party.MaxMembers)
+                if (drawnMembers >= Party.MaxMembers)
                     break;
 
                 DrawCharacterInfo(position, player);
                 position += miniCharacterOffset;
-                c++;
+                drawnMembers++;
                 
             }
 
