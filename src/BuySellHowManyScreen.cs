@@ -197,8 +197,7 @@ namespace Aphelion
             spriteBatch.Begin();
 
             spriteBatch.Draw(howMany, position, Color.White);
-            string totPrice = totalPrice(amount).ToString();
-            spriteBatch.DrawString(Fonts.DescriptionFont, totPrice, totalPriceStartPosition(amount), Color.White);
+            spriteBatch.DrawString(Fonts.DescriptionFont, totalPrice(amount).ToString(), totalPriceStartPosition(amount), Color.White);
 
             spriteBatch.End();
 
