@@ -1162,7 +1162,7 @@ namespace Aphelion
                 new Vector2(0, 4), Color.White);
             spriteBatch.DrawString(Fonts.DescriptionFont,
                 Math.Round(newValue).ToString(),
-                pos = pos + new Vector2(arrowTexture.Width + 3, 0),
+                pos + new Vector2(arrowTexture.Width + 3, 0),
                 newValueIsGreater ? GreenValue : RedValue);
         }
 
