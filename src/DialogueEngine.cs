@@ -223,7 +223,7 @@ namespace Aphelion
                     }
                     // After a removal, inactive members are promoted in list order until there are
                     // three active members again or no inactive members are left.
-                    if (Session.Party.ActivePlayers.Count < 3 && Session.Party.InactivePlayers.Count > 0)
+                    if (Session.Party.ActivePlayers.Count < Party.MaxActiveMembers && Session.Party.InactivePlayers.Count > 0)
                     {
                         lock (Session.PreloaderLock)
                         {
@@ -240,7 +240,7 @@ namespace Aphelion
 
                         // Each pass promotes the first inactive player, so the inactive list keeps
                         // its order.
-                        while (Session.Party.ActivePlayers.Count < 3 && Session.Party.InactivePlayers.Count > 0)
+                        while (Session.Party.ActivePlayers.Count < Party.MaxActiveMembers && Session.Party.InactivePlayers.Count > 0)
                         {
                             Session.Party.ActivePlayers.Add(Session.Party.InactivePlayers[0]);
                             Session.Party.InactivePlayers.RemoveAt(0);
