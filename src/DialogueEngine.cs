@@ -136,8 +136,8 @@ namespace Aphelion
             // already applied, so the stored remainder is the distance still to travel to that
             // target. Math.Pow(-1, n) with a random n picks the sign.
             currentEntry.RemainingCameraShakeMovement = new Vector2(
-                (float)(Math.Pow(-1.0, (double)Session.Random.Next()) * (currentEntry.ShakeCameraRange.X + Session.Random.NextDouble() * (currentEntry.ShakeCameraRange.Y - currentEntry.ShakeCameraRange.X))) - currentEntry.CurrentCameraShakeMovement.X,
-                (float)(Math.Pow(-1.0, (double)Session.Random.Next()) * (currentEntry.ShakeCameraRange.X + Session.Random.NextDouble() * (currentEntry.ShakeCameraRange.Y - currentEntry.ShakeCameraRange.X))) - currentEntry.CurrentCameraShakeMovement.Y);
+                (float)(Math.Pow(-1.0, Session.Random.Next()) * (currentEntry.ShakeCameraRange.X + Session.Random.NextDouble() * (currentEntry.ShakeCameraRange.Y - currentEntry.ShakeCameraRange.X))) - currentEntry.CurrentCameraShakeMovement.X,
+                (float)(Math.Pow(-1.0, Session.Random.Next()) * (currentEntry.ShakeCameraRange.X + Session.Random.NextDouble() * (currentEntry.ShakeCameraRange.Y - currentEntry.ShakeCameraRange.X))) - currentEntry.CurrentCameraShakeMovement.Y);
             // CurrentCameraShakeMovement tracks the target offset from the unshaken camera. The
             // return move when shaking stops depends on it.
             currentEntry.CurrentCameraShakeMovement += currentEntry.RemainingCameraShakeMovement;
