@@ -451,7 +451,6 @@ namespace Aphelion
         /// </summary>
         static Vector2 moveCharacter(Dialogue dialogue, MovementEntry movementEntry)
         {
-            DialogueEntry currentEntry = dialogue.CurrentDialogueEntry;
             if (movementEntry.MovementComplete)
             {
                 return Vector2.Zero;
