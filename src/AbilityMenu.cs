@@ -570,7 +570,7 @@ namespace Aphelion
         {
             // The text box is placed relative to the description panel at (562, 139), below its
             // header area.
-            Vector2 stringPosition = new Vector2(562 + 4, 139 + 54);
+            Vector2 stringPosition = new Vector2(abilitiesDescriptionPosition.X + 4, abilitiesDescriptionPosition.Y + 54);
             int stringWidth = 510 + 8;
             int stringHeight = 110 + 8;
             Fonts.DrawText(SkillDescription, spriteBatch, Fonts.DescriptionFont, Color.White, stringPosition, stringWidth, stringHeight);
