@@ -220,18 +220,18 @@ namespace Aphelion
             // becomes one navigable row.
             this.menuComponents[0].AddToMenuEntries(skillMenuEntry.MenuEntries[0]);
 
-            for (int skillTierIndex = 1; skillTierIndex < skillMenuEntry.SkillTier.SkillEntries.Count + 1; ++skillTierIndex)
+            for (int boxIndex = 1; boxIndex < skillMenuEntry.SkillTier.SkillEntries.Count + 1; ++boxIndex)
             {
                 skillMenuEntry.MenuEntries.Add(new SkillTierBoxEntry());
                 // This is only a first position. UpdateSkillMenuEntry recomputes it from the
                 // widths of the textures.
-                skillMenuEntry.MenuEntries[skillTierIndex].Position = skillMenuEntry.Position + skillMenuEntry.FirstBoxOffset + (skillTierIndex - 1) * skillMenuEntry.BoxOffset;
-                skillMenuEntry.MenuEntries[skillTierIndex].SkillTierID = new Vector2(XboxListHelper<SkillTier>.FindIndex(player.CharacterSkillTree.SkillTiers,
-                    skillTier => skillTier.Name == skillMenuEntry.SkillTier.Name), skillTierIndex - 1);
+                skillMenuEntry.MenuEntries[boxIndex].Position = skillMenuEntry.Position + skillMenuEntry.FirstBoxOffset + (boxIndex - 1) * skillMenuEntry.BoxOffset;
+                skillMenuEntry.MenuEntries[boxIndex].SkillTierID = new Vector2(XboxListHelper<SkillTier>.FindIndex(player.CharacterSkillTree.SkillTiers,
+                    skillTier => skillTier.Name == skillMenuEntry.SkillTier.Name), boxIndex - 1);
 
-                skillMenuEntry.MenuEntries[skillTierIndex].Highlighted += skillEntryHighlighted;
-                skillMenuEntry.MenuEntries[skillTierIndex].Selected += skillEntrySelected;
-                this.menuComponents[0].AddToMenuEntries(skillMenuEntry.MenuEntries[skillTierIndex]);
+                skillMenuEntry.MenuEntries[boxIndex].Highlighted += skillEntryHighlighted;
+                skillMenuEntry.MenuEntries[boxIndex].Selected += skillEntrySelected;
+                this.menuComponents[0].AddToMenuEntries(skillMenuEntry.MenuEntries[boxIndex]);
             }
 
             // Textures must be set before the row is drawn or measured. This call runs after every
@@ -261,37 +261,37 @@ namespace Aphelion
             // inactive entry uses one, so the first N inactive entries are drawn as active.
             int SkillPointsAvailableForTier = SkillPointsSpent[XboxListHelper<SkillTier>.FindIndex(player.CharacterSkillTree.SkillTiers, skillTier => skillTier.Name == skillMenuEntry.SkillTier.Name)];
             skillMenuEntry.MenuEntries[0].TextColor = Color.White;
-            for (int skillTierIndex = 1; skillTierIndex < skillMenuEntry.MenuEntries.Count; ++skillTierIndex)
+            for (int boxIndex = 1; boxIndex < skillMenuEntry.MenuEntries.Count; ++boxIndex)
             {
-                if (skillMenuEntry.SkillTier.SkillEntries[skillTierIndex - 1].Active || SkillPointsAvailableForTier > 0)
+                if (skillMenuEntry.SkillTier.SkillEntries[boxIndex - 1].Active || SkillPointsAvailableForTier > 0)
                 {
-                    if (!String.IsNullOrEmpty(skillMenuEntry.SkillTier.SkillEntries[skillTierIndex - 1].SkillGivenName))
+                    if (!String.IsNullOrEmpty(skillMenuEntry.SkillTier.SkillEntries[boxIndex - 1].SkillGivenName))
                     {
-                        skillMenuEntry.MenuEntries[skillTierIndex].Texture = abilityActiveSkillTextures[Math.Min(skillTierIndex - 1, abilityActiveSkillTextures.Length - 1)];
-                        skillMenuEntry.MenuEntries[skillTierIndex].TextureSelected = abilityActiveSkillTextures[Math.Min(skillTierIndex - 1, abilityActiveSkillTextures.Length - 1)];
+                        skillMenuEntry.MenuEntries[boxIndex].Texture = abilityActiveSkillTextures[Math.Min(boxIndex - 1, abilityActiveSkillTextures.Length - 1)];
+                        skillMenuEntry.MenuEntries[boxIndex].TextureSelected = abilityActiveSkillTextures[Math.Min(boxIndex - 1, abilityActiveSkillTextures.Length - 1)];
                     }
                     else
                     {
-                        skillMenuEntry.MenuEntries[skillTierIndex].Texture = abilityActiveTextures[Math.Min(skillTierIndex - 1, abilityActiveTextures.Length - 1)];
-                        skillMenuEntry.MenuEntries[skillTierIndex].TextureSelected = abilityActiveTextures[Math.Min(skillTierIndex - 1, abilityActiveTextures.Length - 1)];
+                        skillMenuEntry.MenuEntries[boxIndex].Texture = abilityActiveTextures[Math.Min(boxIndex - 1, abilityActiveTextures.Length - 1)];
+                        skillMenuEntry.MenuEntries[boxIndex].TextureSelected = abilityActiveTextures[Math.Min(boxIndex - 1, abilityActiveTextures.Length - 1)];
                     }
                 }
                 else
                 {
-                    if (!String.IsNullOrEmpty(skillMenuEntry.SkillTier.SkillEntries[skillTierIndex - 1].SkillGivenName))
+                    if (!String.IsNullOrEmpty(skillMenuEntry.SkillTier.SkillEntries[boxIndex - 1].SkillGivenName))
                     {
-                        skillMenuEntry.MenuEntries[skillTierIndex].Texture = abilityInactiveSkillTextures[Math.Min(skillTierIndex - 1, abilityInactiveSkillTextures.Length - 1)];
-                        skillMenuEntry.MenuEntries[skillTierIndex].TextureSelected = abilityInactiveSkillTextures[Math.Min(skillTierIndex - 1, abilityInactiveSkillTextures.Length - 1)];
+                        skillMenuEntry.MenuEntries[boxIndex].Texture = abilityInactiveSkillTextures[Math.Min(boxIndex - 1, abilityInactiveSkillTextures.Length - 1)];
+                        skillMenuEntry.MenuEntries[boxIndex].TextureSelected = abilityInactiveSkillTextures[Math.Min(boxIndex - 1, abilityInactiveSkillTextures.Length - 1)];
                     }
                     else
                     {
-                        skillMenuEntry.MenuEntries[skillTierIndex].Texture = abilityInactiveTextures[Math.Min(skillTierIndex - 1, abilityInactiveTextures.Length - 1)];
-                        skillMenuEntry.MenuEntries[skillTierIndex].TextureSelected = abilityInactiveTextures[Math.Min(skillTierIndex - 1, abilityInactiveTextures.Length - 1)];
+                        skillMenuEntry.MenuEntries[boxIndex].Texture = abilityInactiveTextures[Math.Min(boxIndex - 1, abilityInactiveTextures.Length - 1)];
+                        skillMenuEntry.MenuEntries[boxIndex].TextureSelected = abilityInactiveTextures[Math.Min(boxIndex - 1, abilityInactiveTextures.Length - 1)];
                     }
                 }
 
                 // Active entries cost nothing, so only inactive ones reduce the budget.
-                if (!skillMenuEntry.SkillTier.SkillEntries[skillTierIndex - 1].Active)
+                if (!skillMenuEntry.SkillTier.SkillEntries[boxIndex - 1].Active)
                 {
                     SkillPointsAvailableForTier--;
                 }
@@ -300,14 +300,14 @@ namespace Aphelion
                 // is then pushed right by the widths of all earlier boxes, so neighbours overlap
                 // by 21 pixels whatever their texture size. Example: the second box lands at X +
                 // 131 - 21 + width of the first box.
-                Vector2 newPosition = skillMenuEntry.Position + skillMenuEntry.FirstBoxOffset + (skillTierIndex - 1) * skillMenuEntry.BoxOffset;
+                Vector2 newPosition = skillMenuEntry.Position + skillMenuEntry.FirstBoxOffset + (boxIndex - 1) * skillMenuEntry.BoxOffset;
                 // This uses textures already assigned on this pass, so the earlier boxes must be
                 // textured before the later ones are placed.
-                for (int tempSkillTierIndex = 1; tempSkillTierIndex < skillTierIndex; ++tempSkillTierIndex)
+                for (int earlierBoxIndex = 1; earlierBoxIndex < boxIndex; ++earlierBoxIndex)
                 {
-                    newPosition.X += skillMenuEntry.MenuEntries[tempSkillTierIndex].Texture.Width;
+                    newPosition.X += skillMenuEntry.MenuEntries[earlierBoxIndex].Texture.Width;
                 }
-                skillMenuEntry.MenuEntries[skillTierIndex].Position = newPosition;
+                skillMenuEntry.MenuEntries[boxIndex].Position = newPosition;
             }
         }
 
