@@ -152,10 +152,10 @@ namespace Aphelion
             {
                 // Names with at least four dot-separated parts show only parts 1 to 3, so
                 // "A.B.C.D.E" is shown as "B.C.D"; shorter names are shown whole.
-                string[] name = datadisc.Content.Name.Split('.');
+                string[] nameParts = datadisc.Content.Name.Split('.');
                 string newName = datadisc.Content.Name;
-                if (name.Length >= 4)
-                 newName = name[1] + "." + name[2] + "." + name[3];
+                if (nameParts.Length >= 4)
+                 newName = nameParts[1] + "." + nameParts[2] + "." + nameParts[3];
                 MenuEntry menuentry = new MenuEntry(newName);
                 menuentry.Description = "";
                 // The hover area spans the full list width and one text line, matching the row
