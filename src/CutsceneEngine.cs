@@ -578,10 +578,10 @@ namespace Aphelion
                     image.Sprite.Draw(spriteBatch, image.Position + image.Sprite.NewSourceOffset, 0f, image.Rotation, SpriteEffects.None);
             }
 
-            int bw = ScreenManager.GraphicsDevice.Viewport.Width, bh = ScreenManager.GraphicsDevice.Viewport.Height;
-            spriteBatch.Draw(cutscene.Black.Sprite.Texture, new Rectangle(0, 0, bw, bh), new Color(0f, 0f, 0f, cutscene.Black.Alpha));
+            int viewportWidth = ScreenManager.GraphicsDevice.Viewport.Width, viewportHeight = ScreenManager.GraphicsDevice.Viewport.Height;
+            spriteBatch.Draw(cutscene.Black.Sprite.Texture, new Rectangle(0, 0, viewportWidth, viewportHeight), new Color(0f, 0f, 0f, cutscene.Black.Alpha));
             // Color's float constructor clamps each channel to 1, so 255f gives plain white.
-            spriteBatch.Draw(cutscene.White.Sprite.Texture, new Rectangle(0, 0, bw, bh), new Color(255f, 255f, 255f, cutscene.White.Alpha));
+            spriteBatch.Draw(cutscene.White.Sprite.Texture, new Rectangle(0, 0, viewportWidth, viewportHeight), new Color(255f, 255f, 255f, cutscene.White.Alpha));
 
             // Only the top of the stack is drawn, so a nested dialogue hides the outer one until
             // it is popped.
