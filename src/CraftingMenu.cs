@@ -242,10 +242,10 @@ namespace Aphelion
 
             if (di.Exists)
             {
-                FileInfo[] fileNames = di.GetFiles("*.xnb");
-                for (int i = 0; i < fileNames.Length; i++)
+                FileInfo[] recipeFiles = di.GetFiles("*.xnb");
+                for (int i = 0; i < recipeFiles.Length; i++)
                 {
-                    CraftingItem crafting_item = content.Load<CraftingItem>(Path.Combine("Crafting", Path.GetFileNameWithoutExtension(fileNames[i].Name)));
+                    CraftingItem crafting_item = content.Load<CraftingItem>(Path.Combine("Crafting", Path.GetFileNameWithoutExtension(recipeFiles[i].Name)));
 
                     // Recipes whose PropertyRequired the party lacks are skipped while loading, so
                     // they never reach any list; the list only covers what was owned when this
