@@ -195,102 +195,102 @@ namespace Aphelion
         /// </summary>
         private void DrawStatusIcons(Combatant combatant, Vector2 Position, SpriteBatch spriteBatch)
         {
-            Vector2 vector = Position;
+            Vector2 iconPosition = Position;
 
             //custom stat change status draw logic
             if (combatant.BuffEffects.TotalStatistics.Strength > 0)
             {
-                spriteBatch.Draw(statusOffenseUp, vector, Color.White);
-                vector.X = vector.X + statusOffenseUp.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusOffenseUp, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusOffenseUp.Width;
+                iconPosition += statusIconOffset;
             }
             else if (combatant.BuffEffects.TotalStatistics.Strength < 0)
             {
-                spriteBatch.Draw(statusOffenseDown, vector, Color.White);
-                vector.X = vector.X + statusOffenseDown.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusOffenseDown, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusOffenseDown.Width;
+                iconPosition += statusIconOffset;
             }
             if (combatant.BuffEffects.TotalStatistics.Armor > 0)
             {
-                spriteBatch.Draw(statusDefenseUp, vector, Color.White);
-                vector.X = vector.X + statusDefenseUp.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusDefenseUp, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusDefenseUp.Width;
+                iconPosition += statusIconOffset;
             }
             else if (combatant.BuffEffects.TotalStatistics.Armor < 0)
             {
-                spriteBatch.Draw(statusDefenseDown, vector, Color.White);
-                vector.X = vector.X + statusDefenseDown.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusDefenseDown, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusDefenseDown.Width;
+                iconPosition += statusIconOffset;
             }
             if (combatant.BuffEffects.TotalStatistics.Initiative > 0)
             {
-                spriteBatch.Draw(statusSpeedUp, vector, Color.White);
-                vector.X = vector.X + statusSpeedUp.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusSpeedUp, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusSpeedUp.Width;
+                iconPosition += statusIconOffset;
             }
             else if (combatant.BuffEffects.TotalStatistics.Initiative < 0)
             {
-                spriteBatch.Draw(statusSpeedDown, vector, Color.White);
-                vector.X = vector.X + statusSpeedDown.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusSpeedDown, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusSpeedDown.Width;
+                iconPosition += statusIconOffset;
             }
             if (combatant.BuffEffects.TotalStatistics.Crit > 0)
             {
-                spriteBatch.Draw(statusCritUp, vector, Color.White);
-                vector.X = vector.X + statusCritUp.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusCritUp, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusCritUp.Width;
+                iconPosition += statusIconOffset;
             }
             else if (combatant.BuffEffects.TotalStatistics.Crit < 0)
             {
-                spriteBatch.Draw(statusCritDown, vector, Color.White);
-                vector.X = vector.X + statusCritDown.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusCritDown, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusCritDown.Width;
+                iconPosition += statusIconOffset;
             }
             if (combatant.BuffEffects.TotalStatistics.Deflectors > 0)
             {
-                spriteBatch.Draw(statusDeflectorsUp, vector, Color.White);
-                vector.X = vector.X + statusDeflectorsUp.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusDeflectorsUp, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusDeflectorsUp.Width;
+                iconPosition += statusIconOffset;
             }
             else if (combatant.BuffEffects.TotalStatistics.Deflectors < 0)
             {
-                spriteBatch.Draw(statusDeflectorsDown, vector, Color.White);
-                vector.X = vector.X + statusDeflectorsDown.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusDeflectorsDown, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusDeflectorsDown.Width;
+                iconPosition += statusIconOffset;
             }
             if (combatant.BuffEffects.TotalStatistics.Shield > 0)
             {
-                spriteBatch.Draw(statusOvershield, vector, Color.White);
-                vector.X = vector.X + statusOvershield.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusOvershield, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusOvershield.Width;
+                iconPosition += statusIconOffset;
             }
 
             // Any non-zero heal-over-time total shows the energy-up icon.
             if (!combatant.HoTStatistics.TotalStatistics.IsZero)
             {
-                spriteBatch.Draw(statusEnergyUp, vector, Color.White);
-                vector.X = vector.X + statusEnergyUp.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusEnergyUp, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusEnergyUp.Width;
+                iconPosition += statusIconOffset;
             }
 
             //draw the DoT status icons
             if (combatant.DoTStatistics.EntryWithStatusEffectExists(StatusEffectType.Poison))
             {
-                spriteBatch.Draw(statusPoison, vector, Color.White);
-                vector.X = vector.X + statusPoison.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusPoison, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusPoison.Width;
+                iconPosition += statusIconOffset;
             }
             if (combatant.DoTStatistics.EntryWithStatusEffectExists(StatusEffectType.Flame))
             {
-                spriteBatch.Draw(statusFlame, vector, Color.White);
-                vector.X = vector.X + statusFlame.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusFlame, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusFlame.Width;
+                iconPosition += statusIconOffset;
             }
             if (combatant.DoTStatistics.EntryWithStatusEffectExists(StatusEffectType.Stasis))
             {
-                spriteBatch.Draw(statusStasis, vector, Color.White);
-                vector.X = vector.X + statusStasis.Width;
-                vector += statusIconOffset;
+                spriteBatch.Draw(statusStasis, iconPosition, Color.White);
+                iconPosition.X = iconPosition.X + statusStasis.Width;
+                iconPosition += statusIconOffset;
             }
         }
         #endregion
