@@ -370,12 +370,12 @@ namespace Aphelion
                 DrawHealthBar(combatantPlayer, new Vector2(tempposition.X + 342, tempposition.Y + 7));
 
                 //hp value
-                Vector2 tmp = Fonts.HealthFont.MeasureString(Math.Round(combatantPlayer.Statistics.HealthPoints, 0).ToString());
-                spriteBatch.DrawString(Fonts.HealthFont, Math.Round(combatantPlayer.Statistics.HealthPoints, 0).ToString(), new Vector2(tempposition.X - tmp.X + 475, tempposition.Y + 6), Color.White);
+                Vector2 healthTextSize = Fonts.HealthFont.MeasureString(Math.Round(combatantPlayer.Statistics.HealthPoints, 0).ToString());
+                spriteBatch.DrawString(Fonts.HealthFont, Math.Round(combatantPlayer.Statistics.HealthPoints, 0).ToString(), new Vector2(tempposition.X - healthTextSize.X + 475, tempposition.Y + 6), Color.White);
 
                 //ep value
-                Vector2 cmp = Fonts.EnergyFont.MeasureString(Math.Round(combatantPlayer.Statistics.Energy, 0).ToString());
-                spriteBatch.DrawString(Fonts.EnergyFont, Math.Round(combatantPlayer.Statistics.Energy, 0).ToString(), new Vector2(tempposition.X - cmp.X + 513, tempposition.Y + 4), Color.White);
+                Vector2 energyTextSize = Fonts.EnergyFont.MeasureString(Math.Round(combatantPlayer.Statistics.Energy, 0).ToString());
+                spriteBatch.DrawString(Fonts.EnergyFont, Math.Round(combatantPlayer.Statistics.Energy, 0).ToString(), new Vector2(tempposition.X - energyTextSize.X + 513, tempposition.Y + 4), Color.White);
 
                 //status effects
                 DrawStatusIcons(combatantPlayer, new Vector2(tempposition.X+540, tempposition.Y), screenManager.SpriteBatch);
