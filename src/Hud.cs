@@ -712,11 +712,11 @@ namespace Aphelion
                     SkillMenuHighlightedEntry++;
             }
             //select highlighted skill or special skill, check for dead players, and close menu
-            CombatantPlayer player2 = CombatEngine.HighlightedCombatant as CombatantPlayer;
+            CombatantPlayer highlightedPlayer = CombatEngine.HighlightedCombatant as CombatantPlayer;
             // Select only acts when the character has at least one skill or special skill. The
             // cast on HighlightedCombatant assumes the highlighted combatant is a player whenever
             // the skill menu is open.
-            if (InputManager.IsActionTriggered(Action.MenuSelect) == true && CombatEngine.HighlightedCombatant.Character.Skills.Count + player2.Player.CharacterSkillTree.SpecialSkills.Count > 0)
+            if (InputManager.IsActionTriggered(Action.MenuSelect) == true && CombatEngine.HighlightedCombatant.Character.Skills.Count + highlightedPlayer.Player.CharacterSkillTree.SpecialSkills.Count > 0)
             {
                 if (SkillMenuHighlightedEntry < CombatEngine.HighlightedCombatant.Character.Skills.Count)
                 {
@@ -726,12 +726,12 @@ namespace Aphelion
                         x += CombatEngineplayer.Player.CharacterSkillTree.GroupENCostDecrease;
 
                     //check if there is an unconscious character in the party
-                    CombatantPlayer player = players.Find(delegate(CombatantPlayer player3) { return player3.IsDeadOrDying == true; });
+                    CombatantPlayer unconsciousPlayer = players.Find(delegate(CombatantPlayer player) { return player.IsDeadOrDying == true; });
 
                     // Skills meant for downed allies are only offered if some party member is dead
                     // or dying. Otherwise the skill is refused with a message.
                     if ((CombatEngine.HighlightedCombatant.Character.Skills[SkillMenuHighlightedEntry].IsUsableOnDeadCharacter != true ||
-                        (CombatEngine.HighlightedCombatant.Character.Skills[SkillMenuHighlightedEntry].IsUsableOnDeadCharacter == true && player != null)))
+                        (CombatEngine.HighlightedCombatant.Character.Skills[SkillMenuHighlightedEntry].IsUsableOnDeadCharacter == true && unconsciousPlayer != null)))
                     {
                         //check if character has enough ep to cast the skill
                         if (CombatEngine.HighlightedCombatant.Statistics.Energy >= (CombatEngine.HighlightedCombatant.Character.Skills[SkillMenuHighlightedEntry].EnergyCost - (int)x))
@@ -743,7 +743,7 @@ namespace Aphelion
                         ActionText = "No unconscious party members";
                 }
                 else
-                    SpecialSkillSelected(player2.Player.CharacterSkillTree.SpecialSkills[SkillMenuHighlightedEntry - player2.Character.Skills.Count]);
+                    SpecialSkillSelected(highlightedPlayer.Player.CharacterSkillTree.SpecialSkills[SkillMenuHighlightedEntry - highlightedPlayer.Character.Skills.Count]);
                 // The menu always closes and the highlight resets after a select, even when the
                 // skill was refused. The player then returns to the action menu.
                 SkillMenuActive = false;
