@@ -721,9 +721,9 @@ namespace Aphelion
                 if (SkillMenuHighlightedEntry < CombatEngine.HighlightedCombatant.Character.Skills.Count)
                 {
                     //determine if Group skill cost decrease is in effect
-                    float x = 0;
-                    foreach (CombatantPlayer CombatEngineplayer in CombatEngine.Players)
-                        x += CombatEngineplayer.Player.CharacterSkillTree.GroupENCostDecrease;
+                    float costDecrease = 0;
+                    foreach (CombatantPlayer combatantPlayer in CombatEngine.Players)
+                        costDecrease += combatantPlayer.Player.CharacterSkillTree.GroupENCostDecrease;
 
                     //check if there is an unconscious character in the party
                     CombatantPlayer unconsciousPlayer = players.Find(delegate(CombatantPlayer player) { return player.IsDeadOrDying == true; });
@@ -734,7 +734,7 @@ namespace Aphelion
                         (CombatEngine.HighlightedCombatant.Character.Skills[SkillMenuHighlightedEntry].IsUsableOnDeadCharacter == true && unconsciousPlayer != null)))
                     {
                         //check if character has enough ep to cast the skill
-                        if (CombatEngine.HighlightedCombatant.Statistics.Energy >= (CombatEngine.HighlightedCombatant.Character.Skills[SkillMenuHighlightedEntry].EnergyCost - (int)x))
+                        if (CombatEngine.HighlightedCombatant.Statistics.Energy >= (CombatEngine.HighlightedCombatant.Character.Skills[SkillMenuHighlightedEntry].EnergyCost - (int)costDecrease))
                             SkillSelected(CombatEngine.HighlightedCombatant.Character.Skills[SkillMenuHighlightedEntry]);
                         else
                             ActionText = "Not enough Energy";
@@ -935,9 +935,9 @@ namespace Aphelion
                 return;
 
             //determine if Group skill cost decrease is in effect
-            float x = 0;
-            foreach (CombatantPlayer CombatEngineplayer in CombatEngine.Players)
-                x += CombatEngineplayer.Player.CharacterSkillTree.GroupENCostDecrease;
+            float costDecrease = 0;
+            foreach (CombatantPlayer combatantPlayer in CombatEngine.Players)
+                costDecrease += combatantPlayer.Player.CharacterSkillTree.GroupENCostDecrease;
 
             // Picks the first row of the five-row skill window, where the list joins
             // Character.Skills and then the special skills. Once the highlight is within two rows
@@ -968,12 +968,12 @@ namespace Aphelion
                         // The shown cost is reduced by the party-wide group decrease and floored
                         // at 0. Entries the character can't afford are drawn red, except the
                         // highlighted row, which is always orange.
-                        spriteBatch.DrawString(Fonts.DescriptionFont, Math.Max(player.Player.Skills[(i) + j].EnergyCost - x, 0).ToString(), new Vector2(position.X + 260, position.Y), Color.Orange);
+                        spriteBatch.DrawString(Fonts.DescriptionFont, Math.Max(player.Player.Skills[(i) + j].EnergyCost - costDecrease, 0).ToString(), new Vector2(position.X + 260, position.Y), Color.Orange);
                     }
                     else
                     {
-                        spriteBatch.DrawString(Fonts.DescriptionFont, player.Player.Skills[(i) + j].Name.ToString(), position, Math.Max(player.Player.Skills[(i) + j].EnergyCost - x, 0) > player.Statistics.Energy ? Color.Red : Color.White);
-                        spriteBatch.DrawString(Fonts.DescriptionFont, Math.Max(player.Player.Skills[(i) + j].EnergyCost - x, 0).ToString(), new Vector2(position.X + 260, position.Y), Math.Max(player.Player.Skills[(i) + j].EnergyCost - x, 0) > player.Statistics.Energy ? Color.Red : Color.White);
+                        spriteBatch.DrawString(Fonts.DescriptionFont, player.Player.Skills[(i) + j].Name.ToString(), position, Math.Max(player.Player.Skills[(i) + j].EnergyCost - costDecrease, 0) > player.Statistics.Energy ? Color.Red : Color.White);
+                        spriteBatch.DrawString(Fonts.DescriptionFont, Math.Max(player.Player.Skills[(i) + j].EnergyCost - costDecrease, 0).ToString(), new Vector2(position.X + 260, position.Y), Math.Max(player.Player.Skills[(i) + j].EnergyCost - costDecrease, 0) > player.Statistics.Energy ? Color.Red : Color.White);
                     }
                 }
                 else if (player.Player.CharacterSkillTree.SpecialSkills.Count - 1 >= i + j - player.Player.Skills.Count)
@@ -981,12 +981,12 @@ namespace Aphelion
                     if (i + j == SkillMenuHighlightedEntry)
                     {
                         spriteBatch.DrawString(Fonts.DescriptionFont, player.Player.CharacterSkillTree.SpecialSkills[(i) + j - player.Character.Skills.Count].Skill.Name.ToString(), position, Color.Orange);
-                        spriteBatch.DrawString(Fonts.DescriptionFont, Math.Max(player.Player.CharacterSkillTree.SpecialSkills[(i) + j - player.Character.Skills.Count].Skill.EnergyCost - x, 0).ToString(), new Vector2(position.X + 260, position.Y), Color.Orange);
+                        spriteBatch.DrawString(Fonts.DescriptionFont, Math.Max(player.Player.CharacterSkillTree.SpecialSkills[(i) + j - player.Character.Skills.Count].Skill.EnergyCost - costDecrease, 0).ToString(), new Vector2(position.X + 260, position.Y), Color.Orange);
                     }
                     else
                     {
-                        spriteBatch.DrawString(Fonts.DescriptionFont, player.Player.CharacterSkillTree.SpecialSkills[(i) + j - player.Character.Skills.Count].Skill.Name.ToString(), position, Math.Max(player.Player.CharacterSkillTree.SpecialSkills[(i) + j - player.Character.Skills.Count].Skill.EnergyCost - x, 0) > player.Statistics.Energy ? Color.Red : Color.White);
-                        spriteBatch.DrawString(Fonts.DescriptionFont, Math.Max(player.Player.CharacterSkillTree.SpecialSkills[(i) + j - player.Character.Skills.Count].Skill.EnergyCost - x, 0).ToString(), new Vector2(position.X + 260, position.Y), Math.Max(player.Player.CharacterSkillTree.SpecialSkills[(i) + j - player.Character.Skills.Count].Skill.EnergyCost - x, 0) > player.Statistics.Energy ? Color.Red : Color.White);
+                        spriteBatch.DrawString(Fonts.DescriptionFont, player.Player.CharacterSkillTree.SpecialSkills[(i) + j - player.Character.Skills.Count].Skill.Name.ToString(), position, Math.Max(player.Player.CharacterSkillTree.SpecialSkills[(i) + j - player.Character.Skills.Count].Skill.EnergyCost - costDecrease, 0) > player.Statistics.Energy ? Color.Red : Color.White);
+                        spriteBatch.DrawString(Fonts.DescriptionFont, Math.Max(player.Player.CharacterSkillTree.SpecialSkills[(i) + j - player.Character.Skills.Count].Skill.EnergyCost - costDecrease, 0).ToString(), new Vector2(position.X + 260, position.Y), Math.Max(player.Player.CharacterSkillTree.SpecialSkills[(i) + j - player.Character.Skills.Count].Skill.EnergyCost - costDecrease, 0) > player.Statistics.Energy ? Color.Red : Color.White);
                     }
                 }
                 position.Y += 25;
