@@ -394,7 +394,7 @@ namespace Aphelion
             // bar at BreakValue 50 gives s = 2, so 100 px of the bar is shown. Using the same
             // width for the source and destination rectangles crops the texture instead of
             // stretching it.
-            double s = Convert.ToDouble(breakBarTexture.Width) / 100.0;
+            double s = Convert.ToDouble(breakBarTexture.Width) / CombatEngine.FullBreakValue;
 
             //draw items
             spriteBatch.Draw(breakBorderTexture, position, Color.White);
