@@ -77,7 +77,7 @@ namespace Aphelion
             
             // Layer depth runs from 0 at the start to 0.08 at full rise.
             if (!String.IsNullOrEmpty(Text))
-                spriteBatch.DrawString(Font, text, Position, Color, 0f, new Vector2(textOrigin.X, textOrigin.Y), 1f, SpriteEffects.None, 0.2f * Rise / 200f);
+                spriteBatch.DrawString(Font, text, Position, Color, 0f, textOrigin, 1f, SpriteEffects.None, 0.2f * Rise / 200f);
         }
     }
 }
