@@ -357,7 +357,7 @@ namespace Aphelion
                                 // 10 give 2 * (100 / 5) = 40 break, truncated to int.
                                 var breakIncrease = (((Player)(Combatant.Character)).CharacterSkillTree.BreakFactorIncreaseCharacter
                                         + Combatant.Character.BreakFactor) *
-                                                    (damageAmount.HealthPoints / ((float)(Combatant.Character.CharacterLevel * 0.5f)));
+                                                    (damageAmount.HealthPoints / (Combatant.Character.CharacterLevel * 0.5f));
 
                                 // Not an instant Break
                                 Session.Party.BreakValue += (int)breakIncrease;
@@ -372,7 +372,7 @@ namespace Aphelion
                             {
                                 var breakIncrease = (((Player) (Target.Character)).CharacterSkillTree.BreakFactorIncreaseCharacter +
                                                      Target.Character.BreakFactor)*
-                                                    (damageAmount.HealthPoints/((float) (Target.Character.CharacterLevel*0.5f)));
+                                                    (damageAmount.HealthPoints/(Target.Character.CharacterLevel*0.5f));
 
                                 // Not an instant Break
                                 Session.Party.BreakValue += (int) breakIncrease;
