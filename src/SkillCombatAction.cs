@@ -390,17 +390,17 @@ namespace Aphelion
                             buffAmount, this.skill.TargetBuffDuration);
 
                         // For Cyclonic/AOE
-                        foreach (var targets in CombatEngine.SecondaryTargetedCombatants)
+                        foreach (var target in CombatEngine.SecondaryTargetedCombatants)
                     {
-                            if (!targets.IsDeadOrDying)
+                            if (!target.IsDeadOrDying)
                             {
                                 // The bonus is recomputed per target after combo has grown, so
                                 // each later secondary target takes a larger bonus.
-                                targets.Damage(
+                                target.Damage(
                                     damageAmount + (damageAmount / 100*CombatEngine.Combo), this.skill.TargetDuration, false, (Session.Random.Next(100) <= Combatant.Statistics.Crit),
                                     this.skill.StatusEffectType);
 
-                                targets.AddBuffEffect(
+                                target.AddBuffEffect(
                                     buffAmount, this.skill.TargetBuffDuration);
 
                                 // Increase combo AOE multiples
@@ -422,17 +422,17 @@ namespace Aphelion
 
                             skillTarget.AddBuffEffect(buffAmount, this.skill.TargetBuffDuration);
 
-                        foreach (var targets in CombatEngine.SecondaryTargetedCombatants)
+                        foreach (var target in CombatEngine.SecondaryTargetedCombatants)
                     {
                             // Don't heal the dead.
-                            if (!targets.IsDeadOrDying)
+                            if (!target.IsDeadOrDying)
                             {
-                                targets.Heal(
+                                target.Heal(
                                     damageAmount,
                                     this.Skill.TargetDuration,
                                     false);
 
-                                targets.AddBuffEffect(buffAmount, this.skill.TargetBuffDuration);
+                                target.AddBuffEffect(buffAmount, this.skill.TargetBuffDuration);
 
                                 // Increase combo AOE multiples
                                 if (CombatEngine.IsPlayersTurn)
@@ -475,18 +475,18 @@ namespace Aphelion
                         skillTarget.AddBuffEffect(
                             buffAmount, this.skill.TargetBuffDuration);
 
-                        foreach (var targets in CombatEngine.SecondaryTargetedCombatants)
+                        foreach (var target in CombatEngine.SecondaryTargetedCombatants)
                     {
                             // Don't damage the dead.
-                            if (!targets.IsDeadOrDying)
+                            if (!target.IsDeadOrDying)
                             {
-                                targets.Damage(
+                                target.Damage(
                                     damageAmount,
                                     this.Skill.TargetDuration,
                                     false, (Session.Random.Next(100) <= Combatant.Statistics.Crit),
                                     this.skill.StatusEffectType);
 
-                                targets.AddBuffEffect(
+                                target.AddBuffEffect(
                                     buffAmount, this.skill.TargetBuffDuration);
 
                                 if (CombatEngine.IsPlayersTurn)
@@ -506,16 +506,16 @@ namespace Aphelion
 
                             skillTarget.AddBuffEffect(buffAmount, this.skill.TargetBuffDuration);
 
-                        foreach (var targets in CombatEngine.SecondaryTargetedCombatants)
+                        foreach (var target in CombatEngine.SecondaryTargetedCombatants)
                     {
-                            if (!targets.IsDeadOrDying)
+                            if (!target.IsDeadOrDying)
                             {
-                                targets.Heal(
+                                target.Heal(
                                     damageAmount,
                                     this.Skill.TargetDuration,
                                     false);
 
-                                targets.AddBuffEffect(buffAmount, this.skill.TargetBuffDuration);
+                                target.AddBuffEffect(buffAmount, this.skill.TargetBuffDuration);
 
                                 if (CombatEngine.IsPlayersTurn)
                                 {
@@ -697,12 +697,12 @@ namespace Aphelion
 
                 // Living secondary targets always get the overlay. Dead ones get it only for
                 // offensive skills.
-                foreach (var targets in CombatEngine.SecondaryTargetedCombatants)
+                foreach (var target in CombatEngine.SecondaryTargetedCombatants)
                 {
                     // Don't show the overlay on the dead, unless the skill is offensive
-                    if (!targets.IsDeadOrDying || this.Skill.IsOffensive)
+                    if (!target.IsDeadOrDying || this.Skill.IsOffensive)
                     {
-                        this.skill.Overlay.Draw(spriteBatch, targets.Position, 0.0f);
+                        this.skill.Overlay.Draw(spriteBatch, target.Position, 0.0f);
                     }
                 }
             }
