@@ -115,29 +115,29 @@ namespace Aphelion
             int pixels = size * size;
 
             // The black one
-            Texture2D tex = new Texture2D( this.ScreenManager.GraphicsDevice, size, size );
-            Color[] px = new Color[pixels];
-            Color color = new Color( 0, 0, 0, 255 );
+            Texture2D blackTexture = new Texture2D( this.ScreenManager.GraphicsDevice, size, size );
+            Color[] blackPixels = new Color[pixels];
+            Color blackColor = new Color( 0, 0, 0, 255 );
 
             // The white one
-            Texture2D tex2 = new Texture2D( this.ScreenManager.GraphicsDevice, size, size );
-            Color[] px2 = new Color[pixels];
-            Color color2 = new Color( 255, 255, 255, 255 );
+            Texture2D whiteTexture = new Texture2D( this.ScreenManager.GraphicsDevice, size, size );
+            Color[] whitePixels = new Color[pixels];
+            Color whiteColor = new Color( 255, 255, 255, 255 );
 
             // One pass fills both pixel arrays, since they have the same length.
-            for( int i = 0; i < px.Length; ++i )
+            for( int i = 0; i < blackPixels.Length; ++i )
             {
-                px[i] = color;
-                px2[i] = color2;
+                blackPixels[i] = blackColor;
+                whitePixels[i] = whiteColor;
             }
 
             // Set the texture
-            tex.SetData( px );
-            CutsceneEngine.BlackTexture = tex;
+            blackTexture.SetData( blackPixels );
+            CutsceneEngine.BlackTexture = blackTexture;
 
             // Set the texture
-            tex2.SetData( px2 );
-            CutsceneEngine.WhiteTexture = tex2;
+            whiteTexture.SetData( whitePixels );
+            CutsceneEngine.WhiteTexture = whiteTexture;
 
             // Initialize the cutscene engine
             CutsceneEngine.Initialize( backgroundCutscene, true );
