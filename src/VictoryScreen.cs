@@ -181,18 +181,18 @@ namespace Aphelion
             spriteBatch.Draw( itemsFoundTexture, itemsFoundPosition, Color.White );
 
             // Draw the party member info
-            Vector2 chracterPosition = characterInfoPosition;
+            Vector2 characterPosition = characterInfoPosition;
             foreach( Player player in Session.Party.ActivePlayers )
             {
                 // Match is by reference. Members who levelled up are drawn 24 px further right,
                 // using characterLevelUpInfoPosition.
                 if( this.levelUpPlayers.Find( lvlupplayer => lvlupplayer == player ) != null )
-                    DrawCharacterInfo( player, true, spriteBatch, chracterPosition + characterLevelUpInfoPosition );
+                    DrawCharacterInfo( player, true, spriteBatch, characterPosition + characterLevelUpInfoPosition );
                 else
-                    DrawCharacterInfo( player, false, spriteBatch, chracterPosition );
+                    DrawCharacterInfo( player, false, spriteBatch, characterPosition );
 
                 // Increment the y
-                chracterPosition.Y += 114;
+                characterPosition.Y += 114;
             }
 
             // Draw the gear rewards
