@@ -203,7 +203,7 @@ namespace Aphelion
                         // Centres the text on the texture and floors to whole pixels. For example,
                         // a 200x40 texture with 120x20 text gives an offset of (40,10). Text wider
                         // than the texture gets a negative offset.
-                        Vector2 textPosition = origin + position + new Vector2( (float)Math.Floor( ( (float)Texture.Width - (float)size.X ) / 2f ), (float)Math.Floor( ( (float)Texture.Height - (float)size.Y ) / 2f ) );
+                        Vector2 textPosition = origin + position + new Vector2( (float)Math.Floor( ( Texture.Width - size.X ) / 2f ), (float)Math.Floor( ( Texture.Height - size.Y ) / 2f ) );
                         spriteBatch.DrawString( Font, prependedString + text + appendedString, textPosition, color );
                     }
                 }
@@ -220,7 +220,7 @@ namespace Aphelion
                     Vector2 textSize = spriteFont.MeasureString( prependedString + text + appendedString );
                     // Same centring as the unhighlighted branch, measured against the selected
                     // texture's size.
-                    Vector2 textPosition = origin + position + new Vector2( (float)Math.Floor( ( (float)TextureSelected.Width - (float)textSize.X ) / 2f ), (float)Math.Floor( ( (float)TextureSelected.Height - (float)textSize.Y ) / 2f ) );
+                    Vector2 textPosition = origin + position + new Vector2( (float)Math.Floor( ( TextureSelected.Width - textSize.X ) / 2f ), (float)Math.Floor( ( TextureSelected.Height - textSize.Y ) / 2f ) );
                     spriteBatch.DrawString( Font, prependedString + text + appendedString, textPosition, color );
                 }
             }
