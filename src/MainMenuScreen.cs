@@ -163,23 +163,23 @@ namespace Aphelion
             // So we can fade the cutscenes
             int w = 32;
             int h = 32;
-            Texture2D t1 = new Texture2D(ScreenManager.GraphicsDevice, w, h);
-            Color[] c1 = new Color[w * h];
-            Color clr = new Color(0, 0, 0, 255);
+            Texture2D blackTexture = new Texture2D(ScreenManager.GraphicsDevice, w, h);
+            Color[] blackData = new Color[w * h];
+            Color black = new Color(0, 0, 0, 255);
 
-            Texture2D t2 = new Texture2D(ScreenManager.GraphicsDevice, w, h);
-            Color[] c2 = new Color[w * h];
-            Color clr2 = new Color(255, 255, 255, 255);
+            Texture2D whiteTexture = new Texture2D(ScreenManager.GraphicsDevice, w, h);
+            Color[] whiteData = new Color[w * h];
+            Color white = new Color(255, 255, 255, 255);
 
-            for (int i = 0; i < c1.Length; i++)
+            for (int i = 0; i < blackData.Length; i++)
             {
-                c1[i] = clr;
-                c2[i] = clr2;
+                blackData[i] = black;
+                whiteData[i] = white;
             }
-            t1.SetData<Color>(c1);
-            CutsceneEngine.BlackTexture = t1;
-            t2.SetData<Color>(c2);
-            CutsceneEngine.WhiteTexture = t2;
+            blackTexture.SetData<Color>(blackData);
+            CutsceneEngine.BlackTexture = blackTexture;
+            whiteTexture.SetData<Color>(whiteData);
+            CutsceneEngine.WhiteTexture = whiteTexture;
 
             CutsceneEngine.Initialize(backgroundCutscene, true);
 
@@ -313,9 +313,9 @@ namespace Aphelion
                         }
                         else
                         {
-                            Vector2 v = menuEntries[i].Font.MeasureString(menuEntries[i].Text);
-                            width = (int)v.X;
-                            height = (int)v.Y;
+                            Vector2 textSize = menuEntries[i].Font.MeasureString(menuEntries[i].Text);
+                            width = (int)textSize.X;
+                            height = (int)textSize.Y;
                         }
 
                         if (InputManager.MouseCursor.MousePosition.X < (menuEntries[i].Position.X + width) &&
@@ -495,14 +495,14 @@ namespace Aphelion
                     // ContentManager returns its cached instance for a repeated asset name. The
                     // screen gets a clone so the cached cutscene is not changed by playback or by
                     // the alpha set below.
-                    Cutscene testCutscene = cut.Clone() as Cutscene;
-                    ScreenManager.AddScreen(new CutsceneScreen(testCutscene));
+                    Cutscene clonedCutscene = cut.Clone() as Cutscene;
+                    ScreenManager.AddScreen(new CutsceneScreen(clonedCutscene));
 
                     if (TileEngine.Map.BlackScreenOnFirstEnter == true)
                     {
                         // The alpha is set after the screen is added; with alpha 1, the cutscene
                         // starts fully black.
-                        testCutscene.Black.Alpha = 1;
+                        clonedCutscene.Black.Alpha = 1;
                     }
                 }
             };
@@ -530,8 +530,8 @@ namespace Aphelion
                         storageDevice = null;
                         // This state object is only a label carried to the callback; GetDevice
                         // does not read it.
-                        object result = "GetDevice for Player";
-                        Microsoft.Xna.Framework.Storage.StorageDevice.BeginShowSelector(GetDevice, result);
+                        object state = "GetDevice for Player";
+                        Microsoft.Xna.Framework.Storage.StorageDevice.BeginShowSelector(GetDevice, state);
                     }
                     else
                     {
