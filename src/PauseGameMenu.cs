@@ -273,14 +273,14 @@ namespace Aphelion
             int textureHeight = 32;
             Texture2D black = new Texture2D(ScreenManager.GraphicsDevice, textureWidth, textureHeight);
             Color[] blackData = new Color[textureWidth * textureHeight];
-            Color c1 = new Color(0, 0, 0, 255);
+            Color blackColor = new Color(0, 0, 0, 255);
             Texture2D white = new Texture2D(ScreenManager.GraphicsDevice, textureWidth, textureHeight);
             Color[] whiteData = new Color[textureWidth * textureHeight];
-            Color c2 = new Color(255, 255, 255, 255);
+            Color whiteColor = new Color(255, 255, 255, 255);
             for (int pixel = 0; pixel < blackData.Length; pixel++)
             {
-                blackData[pixel] = c1;
-                whiteData[pixel] = c2;
+                blackData[pixel] = blackColor;
+                whiteData[pixel] = whiteColor;
             }
             black.SetData(blackData);
             CutsceneEngine.BlackTexture = black;
