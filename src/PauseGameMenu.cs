@@ -215,23 +215,23 @@ namespace Aphelion
                 playerEntry.Selected += EquipmentPlayerSelected;
                 equipmentSelectComponent.AddToMenuEntries(playerEntry);
                 //Skill Trees
-                MenuEntry playerEntry2 = new MenuEntry(Session.Party.AllPlayersGet(i).Name);
-                playerEntry2.Position = character1NameRelPosition + characterInfoOffset * i;
-                playerEntry2.MouseOverPosition = -Vector2.One + characterInfoOffset * i;
-                playerEntry2.MouseOverSize = characterInfoSize;
-                playerEntry2.Description = "";
-                playerEntry2.Font = Fonts.DescriptionFont;
-                playerEntry2.Selected += AbilitiesPlayerSelected;
-                skillTreeSelectComponent.AddToMenuEntries(playerEntry2);
+                MenuEntry skillTreePlayerEntry = new MenuEntry(Session.Party.AllPlayersGet(i).Name);
+                skillTreePlayerEntry.Position = character1NameRelPosition + characterInfoOffset * i;
+                skillTreePlayerEntry.MouseOverPosition = -Vector2.One + characterInfoOffset * i;
+                skillTreePlayerEntry.MouseOverSize = characterInfoSize;
+                skillTreePlayerEntry.Description = "";
+                skillTreePlayerEntry.Font = Fonts.DescriptionFont;
+                skillTreePlayerEntry.Selected += AbilitiesPlayerSelected;
+                skillTreeSelectComponent.AddToMenuEntries(skillTreePlayerEntry);
                 //Party
-                MenuEntry playerEntry3 = new MenuEntry(Session.Party.AllPlayersGet(i).Name);
-                playerEntry3.Position = character1NameRelPosition + characterInfoOffset * i;
-                playerEntry3.MouseOverPosition = -Vector2.One + characterInfoOffset * i;
-                playerEntry3.MouseOverSize = characterInfoSize;
-                playerEntry3.Description = "";
-                playerEntry3.Font = Fonts.DescriptionFont;
-                playerEntry3.Selected += PartyPlayerSelected;
-                partyComponent.AddToMenuEntries(playerEntry3);
+                MenuEntry partyPlayerEntry = new MenuEntry(Session.Party.AllPlayersGet(i).Name);
+                partyPlayerEntry.Position = character1NameRelPosition + characterInfoOffset * i;
+                partyPlayerEntry.MouseOverPosition = -Vector2.One + characterInfoOffset * i;
+                partyPlayerEntry.MouseOverSize = characterInfoSize;
+                partyPlayerEntry.Description = "";
+                partyPlayerEntry.Font = Fonts.DescriptionFont;
+                partyPlayerEntry.Selected += PartyPlayerSelected;
+                partyComponent.AddToMenuEntries(partyPlayerEntry);
             }
         }
 
