@@ -46,7 +46,7 @@ namespace Aphelion
         private MenuComponent equipmentSelectComponent = new ListComponent(Fonts.DescriptionFont);
         private MenuComponent skillTreeSelectComponent = new ListComponent(Fonts.DescriptionFont);
         private MenuComponent partyComponent = new ListComponent(Fonts.DescriptionFont);
-        private Texture2D active;
+        private Texture2D activeTexture;
         private bool drawActiveLabels;
 
         public PauseGameMenu(SavepointEntry spEntry)
@@ -264,7 +264,7 @@ namespace Aphelion
             loadGameMenuEntry.TextureSelected = content.Load<Texture2D>(Localization.GetLocalizedAssetName(@"Textures\Menus\main_menu\a_load", content));
             saveGameMenuEntry.Texture = content.Load<Texture2D>(Localization.GetLocalizedAssetName(@"Textures\Menus\main_menu\i_save", content));
             saveGameMenuEntry.TextureSelected = content.Load<Texture2D>(Localization.GetLocalizedAssetName(@"Textures\Menus\main_menu\a_save", content));
-            active = content.Load<Texture2D>(Localization.GetLocalizedAssetName(@"Textures\Menus\party_active", content));
+            activeTexture = content.Load<Texture2D>(Localization.GetLocalizedAssetName(@"Textures\Menus\party_active", content));
             backgroundCutscene = content.Load<Cutscene>(Localization.GetLocalizedAssetName(@"Cutscenes\MenuBackground", content));
             backgroundCutscene.LoadContent(content);
             // Solid black and white 32 by 32 textures are built here and given to CutsceneEngine
@@ -527,7 +527,7 @@ namespace Aphelion
 
                 if (drawActiveLabels)
                 {
-                    spriteBatch.Draw(active, charInfoPos + characterActivePosition, Color.White);
+                    spriteBatch.Draw(activeTexture, charInfoPos + characterActivePosition, Color.White);
                 }
                 // Each row is placed one pixel below the border texture above it, matching the
                 // 97-pixel offset when the border is 96 pixels tall.
