@@ -393,13 +393,13 @@ namespace Aphelion
             // Draw menuentries first, they go behind the description
             menuList.Draw(spriteBatch, gameTime);
 
-            // Only visible entries are drawn; mE indexes MenuEntries, which holds the visible page
+            // Only visible entries are drawn; row indexes MenuEntries, which holds the visible page
             // rather than all twenty slots.
             for (int i = menuList.CurrentListStartPosition; i < menuList.CurrentListStartPosition + menuList.MenuEntries.Count; i++)
             {
-                int mE = i - menuList.CurrentListStartPosition;
-                Vector2 savePosition = menuList.Position + menuList.MenuEntries[mE].Position - descriptionRelPosition;
-                string[] data = menuList.MenuEntries[mE].Description.Split('\n');
+                int row = i - menuList.CurrentListStartPosition;
+                Vector2 savePosition = menuList.Position + menuList.MenuEntries[row].Position - descriptionRelPosition;
+                string[] data = menuList.MenuEntries[row].Description.Split('\n');
                 // Empty slots have an empty Description, which splits into one element and skips
                 // this block, so they show only the slot number.
                 if (data.Length > 4)
@@ -427,7 +427,7 @@ namespace Aphelion
                         }
                     }
                 }
-                spriteBatch.DrawString(Fonts.DescriptionFont, menuList.MenuEntries[mE].ShortDescription, savePosition + saveSlotNumberRelPosition,
+                spriteBatch.DrawString(Fonts.DescriptionFont, menuList.MenuEntries[row].ShortDescription, savePosition + saveSlotNumberRelPosition,
                     Color.LightGray);
             }
             spriteBatch.End();
