@@ -327,10 +327,6 @@ namespace Aphelion
                 {
                     if (currentSavegame != null)
                     {
-                        // Starts null, so the ?? below always creates the lambda, which loads the
-                        // save in the mode chosen in the new-game-plus menu.
-                        NewGamePlusMenu.LoadGameDelegate LoadGame = null;
-
                         ExitScreen();
                         foreach (GameScreen screen in ScreenManager.GetScreens())
                         {
@@ -338,10 +334,10 @@ namespace Aphelion
                         }
                         if (currentSavegame.NewGame)
                         {
-                            ScreenManager.AddScreen(new NewGamePlusMenu((LoadGame) ?? (LoadGame = (mode) =>
+                            ScreenManager.AddScreen(new NewGamePlusMenu((mode) =>
                             {
                                 LoadingScreen.Load(ScreenManager, new GameplayScreen(currentSavegame, mode));
-                            })));
+                            }));
                         }
                         else
                             LoadingScreen.Load(ScreenManager, new GameplayScreen(currentSavegame, currentSavegame.GameMode));
