@@ -32,32 +32,32 @@ namespace Aphelion
             int w = 32, h = 32;
             // This is a 32x32 texture filled with opaque black (alpha 255) so it can be stretched
             // to any size.
-            Texture2D bt = new Texture2D(ScreenManager.GraphicsDevice, w, h);
-            Color[] btData = new Color[w * h];
+            Texture2D blackTexture = new Texture2D(ScreenManager.GraphicsDevice, w, h);
+            Color[] blackData = new Color[w * h];
 
             Color black = new Color(0, 0, 0, 255);
-            for (int i = 0; i < btData.Length; i++)
+            for (int i = 0; i < blackData.Length; i++)
             {
-                btData[i] = black;
+                blackData[i] = black;
             }
-            bt.SetData(btData);
+            blackTexture.SetData(blackData);
 
             // Setup the white texture required for the cutscene engine
-            Texture2D wt = new Texture2D(ScreenManager.GraphicsDevice, w, h);
-            Color[] wtData = new Color[w * h];
+            Texture2D whiteTexture = new Texture2D(ScreenManager.GraphicsDevice, w, h);
+            Color[] whiteData = new Color[w * h];
 
             Color white = new Color(255, 255, 255, 255);
-            for (int i = 0; i < wtData.Length; i++)
+            for (int i = 0; i < whiteData.Length; i++)
             {
-                wtData[i] = white;
+                whiteData[i] = white;
             }
 
             // The cutscene engine's black and white textures are static, so they must be assigned
             // before Initialize below, which may use them. The white texture gets its pixels
             // before it is handed over.
-            CutsceneEngine.BlackTexture = bt;
-            wt.SetData(wtData);
-            CutsceneEngine.WhiteTexture = wt;
+            CutsceneEngine.BlackTexture = blackTexture;
+            whiteTexture.SetData(whiteData);
+            CutsceneEngine.WhiteTexture = whiteTexture;
 
             // This runs after both shared textures are set and after the cutscene's own content
             // has loaded.
