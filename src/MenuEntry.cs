@@ -13,7 +13,7 @@ namespace Aphelion
     /// A class that handles drawing the actual options in a menu and updating
     /// them.
     /// </summary>
-    class MenuEntry : myCloneable
+    class MenuEntry : ICloneable
     {
         string text;
         Color textColor = Color.White;
