@@ -802,7 +802,7 @@ namespace Aphelion
 
             if (equipment is Weapon)
             {
-                clonedPlayer.UnequipWeapon(); ;
+                clonedPlayer.UnequipWeapon();
 
                 // A copy, so the preview never resets the mod of a weapon another player holds.
                 equipment = (Weapon)equipment.Clone();

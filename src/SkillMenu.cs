@@ -495,7 +495,7 @@ namespace Aphelion
             if (playerStats.Equals(player.CurrentStatistics))
                 return false;
 
-            return true; ;
+            return true;
         }
         #endregion Skill list functionality
 
